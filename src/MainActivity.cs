@@ -76,6 +76,8 @@ namespace ServiceTimesheet.App.Native
             this.LogoutButton = this.FindViewById<ImageButton>(Resource.Id.logoutButton);
             LogoutButton.Click += LogoutButton_Click;
 
+            this.FindViewById<ImageButton>(Resource.Id.logButton).Click += LogEntryButton_Click;
+
             this.selectProjectButton = this.FindViewById<Toolbar>(Resource.Id.selectProjectButton);
             this.selectProjectButton.Enabled = true;
             this.selectProjectButton.Click += SelectProjectButton_Click;

@@ -70,6 +70,12 @@ namespace ServiceTimesheet.App.Native.Providers
             {
                 get
                 {
+                    // SERVICETIMESHEET_URL points the app at another server, such as the stand-in.
+                    var url = Environment.GetEnvironmentVariable("SERVICETIMESHEET_URL");
+                    if (!string.IsNullOrEmpty(url))
+                    {
+                        return url;
+                    }
                     if (SettingsProvider.DebugMode)
                     {
                         return "http://192.168.100.18:29367";
