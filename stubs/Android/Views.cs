@@ -218,7 +218,7 @@ namespace Android.Views
         public View Inflate(int resource, ViewGroup root)
         {
             var name = StandIn.ResourceName("Layout", resource);
-            var folder = Path.GetDirectoryName(StandIn.Resource.Assembly.Location);
+            var folder = Path.GetDirectoryName(new System.Uri(StandIn.Resource.Assembly.CodeBase).LocalPath);
             var view = Create(XDocument.Load(Path.Combine(folder, "Resources", "layout", name + ".axml")).Root);
             root?.AddView(view);
             return view;

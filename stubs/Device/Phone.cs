@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -22,6 +23,11 @@ namespace Device
         public Phone(TextWriter output)
         {
             this.output = output;
+            StandIn.Shown += (kind, text) =>
+            {
+                lock (said) said.Add(text);
+                Write("[" + kind + "] " + text);
+            };
         }
 
         /// <summary>
@@ -29,13 +35,10 @@ namespace Device
         /// </summary>
         public void Start()
         {
+            // The phone's locale: day-first dates, as the app's "dd/MM/yyyy" texts expect.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-GB");
             StandIn.Reset();
             StandIn.BecomeMainThread();
-            StandIn.Shown += (kind, text) =>
-            {
-                lock (said) said.Add(text);
-                Write("[" + kind + "] " + text);
-            };
             StandIn.Launch(typeof(ServiceTimesheet.App.Native.MainActivity).Assembly);
             Run();
         }
