@@ -278,9 +278,9 @@ namespace ServiceTimesheet.App.Native.Activities
 
 				int finalWidth = maxWidth;
 				int finalHeight = maxHeight;
-				// For a square bound like 640x640 ratioMax is 1, so the width is fixed: a 1280x960
-				// photo gives 640x480.
-				if (ratioMax > 1)
+				// A picture taller than the bound's shape fits by its height, a wider one by its
+				// width: in 640x640 a 1280x960 photo gives 640x480 and a 960x1280 one 480x640.
+				if (ratioMax > ratioBitmap)
 				{
 					finalWidth = (int)((float)maxHeight * ratioBitmap);
 				}
