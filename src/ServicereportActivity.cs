@@ -353,7 +353,7 @@ namespace ServiceTimesheet.App.Native
 				if (entity.Timesheet.Id != 0)
 					timesheetText += "#" + entity.Timesheet.Id;
 				else
-					timesheetText += "L" + entity.LocalId;
+					timesheetText += "L" + entity.Timesheet.LocalId;
 				Timesheet.Text = timesheetText + " " + entity.Timesheet.CreateDate.ToString ("dd/MM/yyyy");
 			}
 
