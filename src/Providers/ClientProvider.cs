@@ -51,9 +51,12 @@ namespace ServiceTimesheet.App.Native.Providers
                 {
                     if (rdr.Read())
                     {
-                        // Returning here skips closeConnection, so the connection stays open after
-                        // a hit; null is returned only when no row matched.
-                        return new Client().ParseFromReader(rdr) as Client;
+                        // The connection is closed before returning, as an open reader's lock
+                        // would keep other connections from writing; null is returned only when
+                        // no row matched.
+                        var client = new Client().ParseFromReader(rdr) as Client;
+                        closeConnection();
+                        return client;
                     }
                 }
             }

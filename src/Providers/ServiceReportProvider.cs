@@ -153,8 +153,10 @@ namespace ServiceTimesheet.App.Native.Providers
 
                 if (rdr.Read())
                 {
-                    // Returning here leaves the connection open.
-                    return new Materials().ParseFromReader(rdr) as Materials;
+                    // Closed before returning, so the open reader's lock is released.
+                    var material = new Materials().ParseFromReader(rdr) as Materials;
+                    closeConnection();
+                    return material;
                 }
             }
             closeConnection();
