@@ -98,8 +98,7 @@ namespace Android.Content
     public enum DialogButtonType
     {
         Positive = -1,
-        Negative = -2,
-        Neutral = -3
+        Negative = -2
     }
 
     public class DialogClickEventArgs : EventArgs
@@ -115,7 +114,6 @@ namespace Android.Content
     public class Intent : Java.Lang.Object
     {
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
-        public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string ExtraTitle = "android.intent.extra.TITLE";
         readonly Dictionary<string, object> extras = new Dictionary<string, object>();
 
@@ -133,21 +131,15 @@ namespace Android.Content
         /// </summary>
         internal Type Component { get; }
 
-        public string Action { get; private set; }
-
-        public string Type { get; private set; }
-
         public Android.Net.Uri Data { get; set; }
 
         public Intent SetAction(string action)
         {
-            Action = action;
             return this;
         }
 
         public Intent SetType(string type)
         {
-            Type = type;
             return this;
         }
 
@@ -183,7 +175,7 @@ namespace Android.Content
 
         public static Intent CreateChooser(Intent target, string title)
         {
-            return new Intent().SetAction(ActionChooser).PutExtra(ExtraTitle, title);
+            return new Intent().PutExtra(ExtraTitle, title);
         }
     }
 

@@ -26,7 +26,7 @@ namespace Android.Graphics
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
-            Image.Save(stream, format == CompressFormat.Png ? System.Drawing.Imaging.ImageFormat.Png : System.Drawing.Imaging.ImageFormat.Jpeg);
+            Image.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
             return true;
         }
 
@@ -37,7 +37,6 @@ namespace Android.Graphics
 
         public enum CompressFormat
         {
-            Jpeg,
             Png
         }
     }

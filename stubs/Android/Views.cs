@@ -21,7 +21,6 @@ namespace Android.Views
 
     public enum MeasureSpecMode
     {
-        Unspecified = 0,
         Exactly = 1073741824
     }
 
@@ -271,8 +270,7 @@ namespace Android.Views.InputMethods
 {
     public enum ImeAction
     {
-        Go = 2,
-        Done = 6
+        Go = 2
     }
 }
 

@@ -263,19 +263,17 @@ namespace Android.Widget
 
         protected void OnItemSelected(int position)
         {
-            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, position, position));
+            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(position, position));
         }
 
         public class ItemSelectedEventArgs : EventArgs
         {
-            public ItemSelectedEventArgs(AdapterView parent, int position, long id)
+            public ItemSelectedEventArgs(int position, long id)
             {
-                Parent = parent;
                 Position = position;
                 Id = id;
             }
 
-            public AdapterView Parent { get; }
             public int Position { get; }
             public long Id { get; }
         }
