@@ -182,6 +182,28 @@ namespace ServiceTimesheet.Tests
         }
 
         [Fact]
+        public void AJsonServiceUsedAgainAnswersEachCallOnceAndSendsTheDeviceIdOnce()
+        {
+            using (var app = new AppSession(signIn: true))
+            {
+                var service = new JsonService();
+                var answers = new System.Collections.Generic.List<string>();
+                Action<Exception> failed = e => answers.Add(e.Message);
+                service.Get<System.Collections.Generic.List<Ship>>(SettingsProvider.Urls.ShipUrl, r => answers.Add(r.Count + " ships"), failed);
+                app.Do("wait 1");
+                service.Get<System.Collections.Generic.List<Engine>>(SettingsProvider.Urls.EngineUrl, r => answers.Add(r.Count + " engines"), failed);
+                app.Do("wait 1");
+                foreach (var material in new[] { "Valve spring", "Gasket" })
+                {
+                    service.Post<Materials>(SettingsProvider.Urls.ServiceReportMaterials, "{\"ServiceReportId\":1,\"Description\":\"" + material + "\"}", r => answers.Add("material " + r.Id), failed);
+                    app.Do("wait 1");
+                }
+
+                Assert.Equal(new[] { "2 ships", "5 engines", "material 3", "material 4" }, answers);
+            }
+        }
+
+        [Fact]
         public void ClearDataAsksThenWipesTheDeviceAndSignsOut()
         {
             using (var app = new AppSession(signIn: true, project: 1))

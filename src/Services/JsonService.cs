@@ -14,8 +14,11 @@ namespace ServiceTimesheet.App.Native.Services
             if (this.client == null)
                 this.client = new WebClient();
 
-            client.DownloadStringCompleted += (s, e) =>
+            DownloadStringCompletedEventHandler handler = null;
+            client.DownloadStringCompleted += handler = (s, e) =>
                 {
+                    // Detached first, so later calls on this client run only their own callbacks.
+                    client.DownloadStringCompleted -= handler;
                     TResponse response = default(TResponse);
                     try
                     {
@@ -31,9 +34,9 @@ namespace ServiceTimesheet.App.Native.Services
                         onError(ex);
                     }
                 };
-            client.Headers.Add(HttpRequestHeader.Accept, "application/json");
+            client.Headers[HttpRequestHeader.Accept] = "application/json";
             // Every request carries this device's id in the "device-id" header.
-            client.Headers.Add("device-id", HardwareProvider.Default.DeviceId);
+            client.Headers["device-id"] = HardwareProvider.Default.DeviceId;
             client.Encoding = System.Text.Encoding.UTF8;
             client.DownloadStringAsync(new Uri(url));
         }
@@ -42,8 +45,10 @@ namespace ServiceTimesheet.App.Native.Services
             if (this.client == null)
                 this.client = new WebClient();
 
-            client.UploadDataCompleted += (s, e) =>
+            UploadDataCompletedEventHandler handler = null;
+            client.UploadDataCompleted += handler = (s, e) =>
                 {
+                    client.UploadDataCompleted -= handler;
                     // onComplete runs only when there is no error and a body arrived. Otherwise
                     // onError gets e.Error.
                     if (e.Error == null && e.Result != null)
@@ -65,8 +70,8 @@ namespace ServiceTimesheet.App.Native.Services
                     }
                     else onError(e.Error);
                 };
-            client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
-            client.Headers.Add("device-id", HardwareProvider.Default.DeviceId);
+            client.Headers[HttpRequestHeader.ContentType] = "application/json";
+            client.Headers["device-id"] = HardwareProvider.Default.DeviceId;
             client.Encoding = System.Text.Encoding.UTF8;
             byte[] data = System.Text.Encoding.UTF8.GetBytes(jsonData);
             client.UploadDataAsync(new Uri(url), "POST", data);
@@ -83,8 +88,8 @@ namespace ServiceTimesheet.App.Native.Services
             {
                 this.client = new WebClient();
             }
-            client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
-            client.Headers.Add("device-id", HardwareProvider.Default.DeviceId);
+            client.Headers[HttpRequestHeader.ContentType] = "application/json";
+            client.Headers["device-id"] = HardwareProvider.Default.DeviceId;
             client.Encoding = System.Text.Encoding.UTF8;
             byte[] response = client.UploadData(new Uri(url), "POST", System.Text.Encoding.UTF8.GetBytes(jsonData));
             return JsonConvert.DeserializeObject<T>(System.Text.Encoding.UTF8.GetString(response));
