@@ -202,6 +202,24 @@ namespace ServiceTimesheet.Tests
         }
 
         [Fact]
+        public void RefreshGoesOnWhenAPicturesFilesCannotBeDownloaded()
+        {
+            using (var app = new AppSession(signIn: true, project: 1))
+            {
+                var url = Environment.GetEnvironmentVariable("SERVICETIMESHEET_URL");
+                using (var client = new WebClient())
+                {
+                    client.Headers.Add("device-id", "STANDIN0001");
+                    client.UploadString(url + "/api/TimesheetPictures", "{\"Id\":0,\"ServiceReportId\":1,\"Description\":\"Lost\",\"FilePath\":\"" + url + "/files/lost.png\",\"ThumbnailFilePath\":\"" + url + "/files/lost_thumbnail.png\"}");
+                }
+
+                app.Do("tap refreshButton", "until Update completed", "wait 2");
+                Assert.Equal("Lost", Report(1).TimesheetPicture.Single().Description);
+                Assert.StartsWith("== MainActivity", app.Screen);
+            }
+        }
+
+        [Fact]
         public void PicturesAreScaledToFitTheirBounds()
         {
             Func<int, int, Bitmap> photo = (w, h) => BitmapFactory.DecodeFile(Photo(w, h));

@@ -43,10 +43,11 @@ namespace ServiceTimesheet.App.Native.Providers
             // first get thumnail
             using (WebClient wc = new WebClient())
             {
-                // This handler runs after the method has returned. e.Result throws if the download
-                // failed or was cancelled.
+                // This handler runs after the method has returned. A failed or cancelled download
+                // writes no thumbnail.
                 wc.DownloadDataCompleted += (s, e) =>
                 {
+                    if (e.Error != null || e.Cancelled) return;
                     byte[] bytes = e.Result;
 
                     if (File.Exists(model.FileLocalThumbnailPath))
@@ -71,9 +72,8 @@ namespace ServiceTimesheet.App.Native.Providers
                         if (File.Exists(model.FileLocalPath))
                             File.Delete(model.FileLocalPath);
 
-                        var image = Android.Graphics.BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length);
-                        image = TimeSheetPictureActivity.ResizeImage(image, 640, 640);
-
+                        using (var decoded = Android.Graphics.BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length))
+                        using (var image = TimeSheetPictureActivity.ResizeImage(decoded, 640, 640))
                         using (var fs = new FileStream(model.FileLocalPath, FileMode.Create))
                         {
                             // PNG is lossless, so the quality value of 100 has no effect on the
@@ -83,7 +83,7 @@ namespace ServiceTimesheet.App.Native.Providers
                     }
                     catch (Exception ex)
                     {
-                        throw ex;
+                        Debug.WriteLine(ex, "ReST Error - DownloadTimesheetPicture");
                     }
                 };
                 wc.DownloadDataAsync(new Uri(model.FilePath));
