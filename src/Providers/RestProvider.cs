@@ -108,7 +108,7 @@ namespace ServiceTimesheet.App.Native.Providers
             ErrorMessage = string.Empty;
             try
             {
-                WebClient wc = new WebClient();
+                using WebClient wc = new WebClient();
 
                 wc.BaseAddress = SettingsProvider.Urls.BaseUrl;
                 wc.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
@@ -362,7 +362,7 @@ namespace ServiceTimesheet.App.Native.Providers
 
             try
             {
-                WebClient wc = new WebClient();
+                using WebClient wc = new WebClient();
 
                 wc.BaseAddress = SettingsProvider.Urls.BaseUrl;
                 wc.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
@@ -397,7 +397,7 @@ namespace ServiceTimesheet.App.Native.Providers
             List<Client> clients = new List<Client>();
             try
             {
-                WebClient wc = new WebClient();
+                using WebClient wc = new WebClient();
 
                 wc.BaseAddress = SettingsProvider.Urls.BaseUrl;
                 wc.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
@@ -436,7 +436,7 @@ namespace ServiceTimesheet.App.Native.Providers
             string ErrorMessage = string.Empty;
             try
             {
-                WebClient wc = new WebClient();
+                using WebClient wc = new WebClient();
 
                 wc.BaseAddress = SettingsProvider.Urls.BaseUrl;
                 wc.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
@@ -493,7 +493,7 @@ namespace ServiceTimesheet.App.Native.Providers
             string ErrorMessage = string.Empty;
             try
             {
-                WebClient wc = new WebClient();
+                using WebClient wc = new WebClient();
 
                 wc.BaseAddress = SettingsProvider.Urls.BaseUrl;
                 wc.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
@@ -533,7 +533,7 @@ namespace ServiceTimesheet.App.Native.Providers
             ErrorMessage = string.Empty;
             try
             {
-                WebClient wc = new WebClient();
+                using WebClient wc = new WebClient();
 
                 wc.BaseAddress = SettingsProvider.Urls.BaseUrl;
                 wc.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
@@ -587,7 +587,7 @@ namespace ServiceTimesheet.App.Native.Providers
             ErrorMessage = string.Empty;
             try
             {
-                WebClient wc = new WebClient();
+                using WebClient wc = new WebClient();
 
                 wc.BaseAddress = SettingsProvider.Urls.BaseUrl;
                 wc.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
@@ -623,7 +623,7 @@ namespace ServiceTimesheet.App.Native.Providers
             ErrorMessage = string.Empty;
             try
             {
-                WebClient wc = new WebClient();
+                using WebClient wc = new WebClient();
 
                 wc.BaseAddress = SettingsProvider.Urls.BaseUrl;
                 wc.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
