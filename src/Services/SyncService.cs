@@ -46,7 +46,7 @@ namespace ServiceTimesheet.App.Native.Services
                 if (u != null && u.LoggedIn < DateTime.UtcNow.AddDays(-2))
                 {
                     SendNotification("Please don't forget me.", "Do you have any new timesheets to fill out?");
-                    u.LoggedIn = u.LoggedIn.AddDays(2);
+                    u.LoggedIn = DateTime.UtcNow;
                     up.update(u);
                 }
                 if (!TimesheetActivity.active && !TimeSheetEntryActivity.active && !TimeSheetPictureActivity.active && !ServicereportActivity.active && !MaterialActivity.active)
@@ -728,10 +728,10 @@ namespace ServiceTimesheet.App.Native.Services
             var timesheetsFromServer = RestProvider.GetTimeSheets(project.Id, out error);
 
             var allLocalTimeSheets = tsProvider.GetForProject(project.Id);
-            var foundLocally = timesheetsFromServer.Where(l => allLocalTimeSheets.Any(m => m.Id == l.Id)).ToList();
+            var notFoundLocally = timesheetsFromServer.Where(l => !allLocalTimeSheets.Any(m => m.Id == l.Id)).ToList();
 
 
-            foreach (var timesheet in foundLocally)
+            foreach (var timesheet in notFoundLocally)
             {
                 tsProvider.Create(timesheet, LocalModelState.Synced, true);
                 string timesheetError;
@@ -798,9 +798,9 @@ namespace ServiceTimesheet.App.Native.Services
             {
                 RestProvider.GetAllShips(allExternalShips =>
                 {
+                    DataConnection dc = new DataConnection(false);
                     try
                     {
-                        DataConnection dc = new DataConnection(false);
                         var allinserts = new StringBuilder();
                         var allupdates = new StringBuilder();
 
@@ -810,13 +810,15 @@ namespace ServiceTimesheet.App.Native.Services
                         {
                             cmd.CommandText = "SELECT * FROM [Ship];";
 
-                            var r = cmd.ExecuteReader();
+                            using (var r = cmd.ExecuteReader())
                             while (r.Read())
                             {
 
                                 localShips.Add(new Ship().ParseFromReader(r) as Ship);
                             }
                         }
+                        // Closed until the engines arrive, which may be never.
+                        dc.closeConnection();
                         foreach (var ship in allExternalShips)
                         {
                             if (localShips.Any(s => s.Id == ship.Id))
@@ -833,12 +835,13 @@ namespace ServiceTimesheet.App.Native.Services
                         {
                             try
                             {
+                                dc.openConnection();
                                 List<Engine> localEngines = new List<Engine>();
                                 using (var cmd = dc.Connection.CreateCommand())
                                 {
                                     cmd.CommandText = "SELECT * FROM [Engine];";
 
-                                    var r = cmd.ExecuteReader();
+                                    using (var r = cmd.ExecuteReader())
                                     while (r.Read())
                                     {
 
@@ -868,6 +871,7 @@ namespace ServiceTimesheet.App.Native.Services
                             }
                             catch (Exception e)
                             {
+                                dc.closeConnection();
                                 Debug.Write("Exception:" + e.Message, "SyncService - ImportShipsAndEngines() allengines callback");
                             }
                         }
@@ -875,6 +879,7 @@ namespace ServiceTimesheet.App.Native.Services
                     }
                     catch (Exception e)
                     {
+                        dc.closeConnection();
                         Debug.Write("Exception:" + e.Message, "SyncService - ImportShipsAndEngines() allships callback");
                     }
 
