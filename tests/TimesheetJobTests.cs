@@ -210,7 +210,7 @@ namespace ServiceTimesheet.Tests
             Assert.False(new Timesheet { SignedBy = "manager", Status = "Open" }.Editable);
             Assert.False(new Timesheet { SignedOn = DateTime.UtcNow, Status = "Open" }.Editable);
             Assert.False(new Timesheet { Status = "PENDING APPROVAL" }.Editable);
-            Assert.Throws<NullReferenceException>(() => new Timesheet().Editable);
+            Assert.True(new Timesheet().Editable);
         }
 
         [Fact]

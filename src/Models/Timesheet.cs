@@ -46,9 +46,9 @@ namespace ServiceTimesheet.App.Native.Models
         public bool Submit { get; set; }
         /// <summary>
         /// Locked once signed, once SignedOn has a value, or while the status is "pending approval"
-        /// in any case. Status must not be null here or ToLower throws.
+        /// in any case; a status never set leaves it editable.
         /// </summary>
-        public bool Editable { get { if (!this.IsSigned && !this.SignedOn.HasValue && Status.ToLower() != "pending approval") { return true; } return false; } }
+        public bool Editable { get { if (!this.IsSigned && !this.SignedOn.HasValue && Status?.ToLower() != "pending approval") { return true; } return false; } }
         public string CCAdress { get; set; }
         public string Status { get; set; }
         List<TimesheetEntry> entries;
