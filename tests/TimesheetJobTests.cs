@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using ServiceTimesheet.App.Native;
 using ServiceTimesheet.App.Native.Activities;
@@ -106,6 +107,24 @@ namespace ServiceTimesheet.Tests
                 app.Do("tap stop", "time 13:00", "tap buttonSave", "until TimesheetActivity");
                 Assert.Contains("\"14/12/2026 - 05:00 (00:00)\"", app.Screen);
                 Assert.Single(new TimeSheetProvider().GetEntries(), e => e.Id == 0);
+            }
+        }
+
+        [Fact]
+        public void AnEntryKeepsItsDayOnAMonthFirstPhone()
+        {
+            using (var app = new AppSession(signIn: true, project: 1))
+            {
+                try
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("en-US");
+                    NewSheetWithEntry(app);
+                    Assert.Equal(new DateTime(2026, 12, 14, 17, 30, 0), new TimeSheetProvider().GetEntries().Single(e => e.Id == 0).Stop);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+                }
             }
         }
 

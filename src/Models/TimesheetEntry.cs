@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 
 namespace ServiceTimesheet.App.Native.Models
 {
@@ -47,16 +48,17 @@ namespace ServiceTimesheet.App.Native.Models
             get
             {
                 if (Date != null)
-                    return Date.ToString("dd/MM/yyyy");
+                    return Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                 else return "";
             }
             set
             {
                 var newDate = new DateTime();
 
-                // An unparseable value leaves newDate at DateTime.MinValue, so Date becomes that
-                // value rather than staying unchanged.
-                DateTime.TryParse(value, out newDate);
+                // Parsed in the fixed day-first form the getter writes. An unparseable value
+                // leaves newDate at DateTime.MinValue, so Date becomes that value rather than
+                // staying unchanged.
+                DateTime.TryParseExact(value, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out newDate);
 
                 Date = newDate;
 
