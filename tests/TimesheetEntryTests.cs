@@ -35,6 +35,9 @@ namespace ServiceTimesheet.Tests
             Assert.Equal("04:00", entry.WorkedDurationString);
             Assert.Null(entry.OvertimeDuration);
             Assert.Equal("00:00", entry.OvertimeDurationString);
+
+            entry.StartString = "01:00";
+            Assert.Equal(new DateTime(2026, 12, 14, 2, 0, 0), entry.Stop);
         }
 
         [Fact]

@@ -111,6 +111,18 @@ namespace ServiceTimesheet.Tests
         }
 
         [Fact]
+        public void AStartPickedPastTheStopAndThenCorrectedLeavesTheStopOnItsDay()
+        {
+            using (var app = new AppSession(signIn: true, project: 1))
+            {
+                app.Do("tap expandableListView/0/listOptionActionButton", "until TimesheetActivity", "tap TimesheetChildren/0/listOptionActionButton", "until TimeSheetEntryActivity",
+                    "tap start_Date", "date 2026-12-14", "tap start", "time 08:00", "tap stop", "time 17:00", "tap start", "time 18:00", "tap start", "time 09:00");
+                Assert.Contains("textViewTotalWorked TextView \"Worked: 08:00\"", app.Screen);
+                Assert.Contains("overtime TextView \"Overtime: 00:00\"", app.Screen);
+            }
+        }
+
+        [Fact]
         public void AnEntryKeepsItsDayOnAMonthFirstPhone()
         {
             using (var app = new AppSession(signIn: true, project: 1))

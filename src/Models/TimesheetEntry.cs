@@ -97,7 +97,10 @@ namespace ServiceTimesheet.App.Native.Models
                     //If the new Start is greater than the current Stop, add a day
                     Start = Date.AddHours(hour).AddMinutes(minute);
                     // A Stop earlier than the new Start is taken as past midnight and moved to the
-                    // next day.
+                    // next day; one a day or more after it, moved there by an earlier Start, goes
+                    // back a day.
+                    if (Stop != null && Stop >= Start.Value.AddDays(1))
+                        Stop = Stop.Value.AddDays(-1);
                     if (Stop != null && Stop < Start)
                         Stop = Stop.Value.AddDays(1);
                 }
@@ -131,13 +134,15 @@ namespace ServiceTimesheet.App.Native.Models
 
 
         /// <summary>
-        /// Reading this can change Stop, pushing it a day ahead when it lies before Start. The
-        /// result is minutes from Start to Stop minus the break: 08:00 to 17:00 with a 30-minute
+        /// Reading this can change Stop, pushing it a day ahead when it lies before Start and a
+        /// day back when it lies a day or more after Start. The result is minutes from Start to Stop minus the break: 08:00 to 17:00 with a 30-minute
         /// break gives 510.
         /// </summary>
         public int workedTotal
         {
             get {
+                if (Stop.HasValue && Start.HasValue && Stop >= Start.Value.AddDays(1))
+                    Stop = Stop.Value.AddDays(-1);
                 if (Stop.HasValue && Start.HasValue && Stop < Start)
                     Stop = Stop.Value.AddDays(1);
 
