@@ -84,11 +84,11 @@ namespace ServiceTimesheet.App.Native.Models
                 else return "00:00";
             }
 
-            // Only a five-character "HH:mm" value is applied; anything else, including empty,
-            // leaves Start untouched.
+            // Only a five-character "HH:mm" value is applied; anything else, including empty or
+            // without a colon, leaves Start untouched.
             set {
                 //If the user gives an empty value, don't do anything
-                if (value.Length == 5)
+                if (value.Length == 5 && value.Contains(":"))
                 {
                     //Turn the value into int and set the new date/time
                     int hour = 0; int minute = 0;
@@ -117,7 +117,7 @@ namespace ServiceTimesheet.App.Native.Models
 
             set {
                 //If the user gives an empty value, don't do anything
-                if (value.Length == 5) {
+                if (value.Length == 5 && value.Contains(":")) {
                     //Turn the value into int and set the new date/time
                     int hour = 0; int minute = 0;
                     int.TryParse(value.Split(':')[0], out hour);
@@ -212,12 +212,12 @@ namespace ServiceTimesheet.App.Native.Models
                 else return "00:00";
             }
 
-            // A five-character value is parsed as hours and minutes, "01:15" giving 75;
-            // non-numeric parts make int.Parse throw.
+            // A five-character value with a colon is parsed as hours and minutes, "01:15" giving
+            // 75; non-numeric parts make int.Parse throw.
             set
             {
                 //If the user gives an empty value, don't do anything
-                if (value.Length == 5)
+                if (value.Length == 5 && value.Contains(":"))
                 {
                     var pieces = value.Split(':');
                     BreakDuration = (int.Parse(pieces[0]) * 60) + int.Parse(pieces[1]);
@@ -275,7 +275,7 @@ namespace ServiceTimesheet.App.Native.Models
             }
             set {
                 //If the user gives an empty value, don't do anything
-                if (value.Length == 5)
+                if (value.Length == 5 && value.Contains(":"))
                 {
                     var pieces = value.Split(':');
                     // "00:45" stores 45; non-numeric parts throw from int.Parse.
