@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -141,6 +142,30 @@ namespace ServiceTimesheet.Tests
                 var material = Report(1).Materials.Single(m => m.Description == "Valve spring");
                 Assert.Equal(4, material.Quantity);
                 Assert.Equal(1, material.ServiceReportId);
+            }
+        }
+
+        [Fact]
+        public void MaterialCostsKeepTheirFractionsOnACommaPhone()
+        {
+            using (var app = new AppSession(signIn: true, project: 1))
+            {
+                try
+                {
+                    CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("nl-NL");
+                    app.Do("tap refreshButton", "until Update completed");
+                    Assert.Equal(18.50m, Report(1).Materials.Single(m => m.Id == 1).InternalCost);
+
+                    app.Do("tap expandableListView/4/listOptionActionButton", "until ServicereportActivity", "tap serviceReportList/4/listOptionActionButton", "until MaterialActivity",
+                        "type materialQuantity 7", "tap btnSaveGlobal", "until ServicereportActivity");
+                    var material = Report(1).Materials.Single(m => m.Id == 1);
+                    Assert.Equal(7, material.Quantity);
+                    Assert.Equal(27.75m, material.ExternalCost);
+                }
+                finally
+                {
+                    CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+                }
             }
         }
 

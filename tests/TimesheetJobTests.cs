@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using ServiceTimesheet.App.Native;
 using ServiceTimesheet.App.Native.Activities;
 using ServiceTimesheet.App.Native.Models;
@@ -277,6 +278,62 @@ namespace ServiceTimesheet.Tests
                 Assert.Equal("03:45", entry.WorkedDurationString);
                 Assert.Equal(0, entry.WaitAndTravelDuration);
                 Assert.Equal(-1, provider.Create(stored));
+            }
+        }
+
+        /// <summary>
+        /// A stored model with the number types and the nullable bool that no model of the app has yet.
+        /// </summary>
+        public class Gauge : LocalModel
+        {
+            public short Level { get; set; }
+            public ushort? Count { get; set; }
+            public uint Hours { get; set; }
+            public float Reading { get; set; }
+            public float? Peak { get; set; }
+            public ulong Total { get; set; }
+            public ulong? Spare { get; set; }
+            public decimal? Cost { get; set; }
+            public bool? Checked { get; set; }
+        }
+
+        [Fact]
+        public void TheLocalStoreKeepsEveryNumberTypeAndNullBooleansUnderACommaCulture()
+        {
+            using (new AppSession())
+            {
+                var db = DataConnection.Current;
+                typeof(DataConnection).GetMethod("createTabel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(db, new object[] { typeof(Gauge) });
+                Func<string, Gauge> run = command =>
+                {
+                    db.openConnection();
+                    using (var comm = db.Connection.CreateCommand())
+                    {
+                        comm.CommandText = command;
+                        comm.ExecuteNonQuery();
+                        comm.CommandText = "SELECT * FROM [Gauge]";
+                        var rdr = comm.ExecuteReader();
+                        rdr.Read();
+                        var read = new Gauge().ParseFromReader(rdr) as Gauge;
+                        db.closeConnection();
+                        return read;
+                    }
+                };
+                try
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("nl-NL");
+                    var gauge = new Gauge { Level = 7, Count = 3, Hours = 4000, Reading = 1.5f, Peak = 2.25f, Total = 5, Spare = 6, Cost = 18.5m };
+                    var stored = run(gauge.ParseToInsertCommand());
+                    Assert.Equal(new object[] { (short)7, (ushort)3, 4000u, 1.5f, 2.25f, 5ul, 6ul, 18.5m }, new object[] { stored.Level, stored.Count, stored.Hours, stored.Reading, stored.Peak, stored.Total, stored.Spare, stored.Cost });
+
+                    stored.Cost = 27.75m;
+                    stored.Checked = null;
+                    Assert.Equal(27.75m, run(stored.ParseToUpdateCommand()).Cost);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+                }
             }
         }
     }

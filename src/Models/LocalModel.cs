@@ -1,5 +1,6 @@
 using Mono.Data.Sqlite;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 
@@ -75,8 +76,9 @@ namespace ServiceTimesheet.App.Native.Models
                                     prop.SetValue(model, result.GetInt32(result.GetOrdinal(prop.Name)));
                                 break;
                             case TypeCode.Boolean:
-                                // Booleans are stored as integers; only 1 reads as true.
-                                prop.SetValue(model, result.GetInt32(result.GetOrdinal(prop.Name)) == 1); break;
+                                // Booleans are stored as integers (as text for bool?); only 1
+                                // reads as true.
+                                prop.SetValue(model, Convert.ToInt32(result.GetValue(result.GetOrdinal(prop.Name))) == 1); break;
                             case TypeCode.Int16:
                             case TypeCode.UInt16:
                             case TypeCode.UInt32:
@@ -85,9 +87,9 @@ namespace ServiceTimesheet.App.Native.Models
                                     var val = -1;
                                     if (int.TryParse(result.GetValue(result.GetOrdinal(prop.Name)).ToString(), out val))
                                     {
-                                        // The parsed value is an int, so setting it on a nullable
-                                        // Int16 or unsigned property fails at SetValue.
-                                        prop.SetValue(model, val);
+                                        // The parsed value is an int, so it is converted to the
+                                        // property's Int16 or unsigned type.
+                                        prop.SetValue(model, Convert.ChangeType(val, t));
                                     }
                                     else
                                     {
@@ -95,7 +97,7 @@ namespace ServiceTimesheet.App.Native.Models
                                     }
                                 }
                                 else
-                                    prop.SetValue(model, result.GetInt32(result.GetOrdinal(prop.Name)));
+                                    prop.SetValue(model, Convert.ChangeType(result.GetInt32(result.GetOrdinal(prop.Name)), t));
                                 break;
                             case TypeCode.Int64:
                             case TypeCode.UInt64:
@@ -104,7 +106,7 @@ namespace ServiceTimesheet.App.Native.Models
                                     var val = Convert.ToInt64(-1);
                                     if (long.TryParse(result.GetValue(result.GetOrdinal(prop.Name)).ToString(), out val))
                                     {
-                                        prop.SetValue(model, val);
+                                        prop.SetValue(model, Convert.ChangeType(val, t));
                                     }
                                     else
                                     {
@@ -112,16 +114,16 @@ namespace ServiceTimesheet.App.Native.Models
                                     }
                                 }
                                 else
-                                    prop.SetValue(model, result.GetInt64(result.GetOrdinal(prop.Name)));
+                                    prop.SetValue(model, Convert.ChangeType(result.GetInt64(result.GetOrdinal(prop.Name)), t));
                                 break;
                             case TypeCode.Double:
                             case TypeCode.Single:
                                 if (isNullable)
                                 {
                                     var val = Convert.ToDouble(-1);
-                                    if (double.TryParse(result.GetValue(result.GetOrdinal(prop.Name)).ToString(), out val))
+                                    if (double.TryParse(result.GetValue(result.GetOrdinal(prop.Name)).ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                                     {
-                                        prop.SetValue(model, val);
+                                        prop.SetValue(model, Convert.ChangeType(val, t));
                                     }
                                     else
                                     {
@@ -129,15 +131,15 @@ namespace ServiceTimesheet.App.Native.Models
                                     }
                                 }
                                 else
-                                    prop.SetValue(model, result.GetDouble(result.GetOrdinal(prop.Name)));
+                                    prop.SetValue(model, Convert.ChangeType(result.GetDouble(result.GetOrdinal(prop.Name)), t));
                                 break;
                             case TypeCode.Decimal:
                                 if (isNullable)
                                 {
-                                    // Decimals are parsed with the current culture, so the stored
-                                    // text must match its decimal separator.
+                                    // Decimals are parsed with the invariant culture they are
+                                    // written with.
                                     decimal val = Decimal.MinusOne;
-                                    if (decimal.TryParse(result.GetValue(result.GetOrdinal(prop.Name)).ToString(), out val))
+                                    if (decimal.TryParse(result.GetValue(result.GetOrdinal(prop.Name)).ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out val))
                                     {
                                         prop.SetValue(model, val);
                                     }
@@ -270,9 +272,9 @@ namespace ServiceTimesheet.App.Native.Models
                                 values += ",";
                             columns += prop.Name;
                             // Null numbers are written as 0, so a nullable number that was null
-                            // reads back as 0 and not null. Numbers are formatted with the current
-                            // culture.
-                            values += string.Format("{0}", prop.GetValue(model) == null ? 0 : prop.GetValue(model)); break;
+                            // reads back as 0 and not null. Numbers are formatted with the
+                            // invariant culture.
+                            values += string.Format(CultureInfo.InvariantCulture, "{0}", prop.GetValue(model) == null ? 0 : prop.GetValue(model)); break;
                         case TypeCode.Boolean:
                             if (!string.IsNullOrEmpty(columns))
                                 columns += ",";
@@ -356,13 +358,12 @@ namespace ServiceTimesheet.App.Native.Models
                         case TypeCode.Decimal:
                             if (!string.IsNullOrEmpty(statement))
                                 statement += ",";
-                            statement += string.Format("{1} = {0}", prop.GetValue(model) == null ? 0 : prop.GetValue(model), prop.Name); break;
+                            statement += string.Format(CultureInfo.InvariantCulture, "{1} = {0}", prop.GetValue(model) == null ? 0 : prop.GetValue(model), prop.Name); break;
                         case TypeCode.Boolean:
                             if (!string.IsNullOrEmpty(statement))
                                 statement += ",";
-                            // Unlike insert, this cast has no null check, so a null bool? throws
-                            // here.
-                            statement += string.Format("{1} = {0}", ((bool)prop.GetValue(model)) ? 1 : 0, prop.Name); break;
+                            // A null bool? is written as 0, as on insert.
+                            statement += string.Format("{1} = {0}", prop.GetValue(model) == null ? 0 : ((bool)prop.GetValue(model)) ? 1 : 0, prop.Name); break;
                         case TypeCode.DateTime:
                             if (!string.IsNullOrEmpty(statement))
                                 statement += ",";
