@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using ServiceTimesheet.App.Native;
 using ServiceTimesheet.App.Native.Activities;
 using ServiceTimesheet.App.Native.Models;
@@ -110,6 +112,36 @@ namespace ServiceTimesheet.Tests
         }
 
         [Fact]
+        public void AStartPickedPastTheStopAndThenCorrectedLeavesTheStopOnItsDay()
+        {
+            using (var app = new AppSession(signIn: true, project: 1))
+            {
+                app.Do("tap expandableListView/0/listOptionActionButton", "until TimesheetActivity", "tap TimesheetChildren/0/listOptionActionButton", "until TimeSheetEntryActivity",
+                    "tap start_Date", "date 2026-12-14", "tap start", "time 08:00", "tap stop", "time 17:00", "tap start", "time 18:00", "tap start", "time 09:00");
+                Assert.Contains("textViewTotalWorked TextView \"Worked: 08:00\"", app.Screen);
+                Assert.Contains("overtime TextView \"Overtime: 00:00\"", app.Screen);
+            }
+        }
+
+        [Fact]
+        public void AnEntryKeepsItsDayOnAMonthFirstPhone()
+        {
+            using (var app = new AppSession(signIn: true, project: 1))
+            {
+                try
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("en-US");
+                    NewSheetWithEntry(app);
+                    Assert.Equal(new DateTime(2026, 12, 14, 17, 30, 0), new TimeSheetProvider().GetEntries().Single(e => e.Id == 0).Stop);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+                }
+            }
+        }
+
+        [Fact]
         public void SubmittingChecksTheCcAddressesAndMakesTheSheetReadOnly()
         {
             using (var app = new AppSession(signIn: true, project: 1))
@@ -210,7 +242,7 @@ namespace ServiceTimesheet.Tests
             Assert.False(new Timesheet { SignedBy = "manager", Status = "Open" }.Editable);
             Assert.False(new Timesheet { SignedOn = DateTime.UtcNow, Status = "Open" }.Editable);
             Assert.False(new Timesheet { Status = "PENDING APPROVAL" }.Editable);
-            Assert.Throws<NullReferenceException>(() => new Timesheet().Editable);
+            Assert.True(new Timesheet().Editable);
         }
 
         [Fact]
@@ -246,6 +278,62 @@ namespace ServiceTimesheet.Tests
                 Assert.Equal("03:45", entry.WorkedDurationString);
                 Assert.Equal(0, entry.WaitAndTravelDuration);
                 Assert.Equal(-1, provider.Create(stored));
+            }
+        }
+
+        /// <summary>
+        /// A stored model with the number types and the nullable bool that no model of the app has yet.
+        /// </summary>
+        public class Gauge : LocalModel
+        {
+            public short Level { get; set; }
+            public ushort? Count { get; set; }
+            public uint Hours { get; set; }
+            public float Reading { get; set; }
+            public float? Peak { get; set; }
+            public ulong Total { get; set; }
+            public ulong? Spare { get; set; }
+            public decimal? Cost { get; set; }
+            public bool? Checked { get; set; }
+        }
+
+        [Fact]
+        public void TheLocalStoreKeepsEveryNumberTypeAndNullBooleansUnderACommaCulture()
+        {
+            using (new AppSession())
+            {
+                var db = DataConnection.Current;
+                typeof(DataConnection).GetMethod("createTabel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(db, new object[] { typeof(Gauge) });
+                Func<string, Gauge> run = command =>
+                {
+                    db.openConnection();
+                    using (var comm = db.Connection.CreateCommand())
+                    {
+                        comm.CommandText = command;
+                        comm.ExecuteNonQuery();
+                        comm.CommandText = "SELECT * FROM [Gauge]";
+                        var rdr = comm.ExecuteReader();
+                        rdr.Read();
+                        var read = new Gauge().ParseFromReader(rdr) as Gauge;
+                        db.closeConnection();
+                        return read;
+                    }
+                };
+                try
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("nl-NL");
+                    var gauge = new Gauge { Level = 7, Count = 3, Hours = 4000, Reading = 1.5f, Peak = 2.25f, Total = 5, Spare = 6, Cost = 18.5m };
+                    var stored = run(gauge.ParseToInsertCommand());
+                    Assert.Equal(new object[] { (short)7, (ushort)3, 4000u, 1.5f, 2.25f, 5ul, 6ul, 18.5m }, new object[] { stored.Level, stored.Count, stored.Hours, stored.Reading, stored.Peak, stored.Total, stored.Spare, stored.Cost });
+
+                    stored.Cost = 27.75m;
+                    stored.Checked = null;
+                    Assert.Equal(27.75m, run(stored.ParseToUpdateCommand()).Cost);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+                }
             }
         }
     }

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 
 namespace ServiceTimesheet.App.Native.Models
 {
@@ -47,16 +48,17 @@ namespace ServiceTimesheet.App.Native.Models
             get
             {
                 if (Date != null)
-                    return Date.ToString("dd/MM/yyyy");
+                    return Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                 else return "";
             }
             set
             {
                 var newDate = new DateTime();
 
-                // An unparseable value leaves newDate at DateTime.MinValue, so Date becomes that
-                // value rather than staying unchanged.
-                DateTime.TryParse(value, out newDate);
+                // Parsed in the fixed day-first form the getter writes. An unparseable value
+                // leaves newDate at DateTime.MinValue, so Date becomes that value rather than
+                // staying unchanged.
+                DateTime.TryParseExact(value, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out newDate);
 
                 Date = newDate;
 
@@ -82,11 +84,11 @@ namespace ServiceTimesheet.App.Native.Models
                 else return "00:00";
             }
 
-            // Only a five-character "HH:mm" value is applied; anything else, including empty,
-            // leaves Start untouched.
+            // Only a five-character "HH:mm" value is applied; anything else, including empty or
+            // without a colon, leaves Start untouched.
             set {
                 //If the user gives an empty value, don't do anything
-                if (value.Length == 5)
+                if (value.Length == 5 && value.Contains(":"))
                 {
                     //Turn the value into int and set the new date/time
                     int hour = 0; int minute = 0;
@@ -95,7 +97,10 @@ namespace ServiceTimesheet.App.Native.Models
                     //If the new Start is greater than the current Stop, add a day
                     Start = Date.AddHours(hour).AddMinutes(minute);
                     // A Stop earlier than the new Start is taken as past midnight and moved to the
-                    // next day.
+                    // next day; one a day or more after it, moved there by an earlier Start, goes
+                    // back a day.
+                    if (Stop != null && Stop >= Start.Value.AddDays(1))
+                        Stop = Stop.Value.AddDays(-1);
                     if (Stop != null && Stop < Start)
                         Stop = Stop.Value.AddDays(1);
                 }
@@ -112,7 +117,7 @@ namespace ServiceTimesheet.App.Native.Models
 
             set {
                 //If the user gives an empty value, don't do anything
-                if (value.Length == 5) {
+                if (value.Length == 5 && value.Contains(":")) {
                     //Turn the value into int and set the new date/time
                     int hour = 0; int minute = 0;
                     int.TryParse(value.Split(':')[0], out hour);
@@ -129,13 +134,15 @@ namespace ServiceTimesheet.App.Native.Models
 
 
         /// <summary>
-        /// Reading this can change Stop, pushing it a day ahead when it lies before Start. The
-        /// result is minutes from Start to Stop minus the break: 08:00 to 17:00 with a 30-minute
+        /// Reading this can change Stop, pushing it a day ahead when it lies before Start and a
+        /// day back when it lies a day or more after Start. The result is minutes from Start to Stop minus the break: 08:00 to 17:00 with a 30-minute
         /// break gives 510.
         /// </summary>
         public int workedTotal
         {
             get {
+                if (Stop.HasValue && Start.HasValue && Stop >= Start.Value.AddDays(1))
+                    Stop = Stop.Value.AddDays(-1);
                 if (Stop.HasValue && Start.HasValue && Stop < Start)
                     Stop = Stop.Value.AddDays(1);
 
@@ -205,12 +212,12 @@ namespace ServiceTimesheet.App.Native.Models
                 else return "00:00";
             }
 
-            // A five-character value is parsed as hours and minutes, "01:15" giving 75;
-            // non-numeric parts make int.Parse throw.
+            // A five-character value with a colon is parsed as hours and minutes, "01:15" giving
+            // 75; non-numeric parts make int.Parse throw.
             set
             {
                 //If the user gives an empty value, don't do anything
-                if (value.Length == 5)
+                if (value.Length == 5 && value.Contains(":"))
                 {
                     var pieces = value.Split(':');
                     BreakDuration = (int.Parse(pieces[0]) * 60) + int.Parse(pieces[1]);
@@ -268,7 +275,7 @@ namespace ServiceTimesheet.App.Native.Models
             }
             set {
                 //If the user gives an empty value, don't do anything
-                if (value.Length == 5)
+                if (value.Length == 5 && value.Contains(":"))
                 {
                     var pieces = value.Split(':');
                     // "00:45" stores 45; non-numeric parts throw from int.Parse.
