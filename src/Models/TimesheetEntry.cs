@@ -135,8 +135,8 @@ namespace ServiceTimesheet.App.Native.Models
 
         /// <summary>
         /// Reading this can change Stop, pushing it a day ahead when it lies before Start and a
-        /// day back when it lies a day or more after Start. The result is minutes from Start to Stop minus the break: 08:00 to 17:00 with a 30-minute
-        /// break gives 510.
+        /// day back when it lies a day or more after Start. The result is minutes from Start to
+        /// Stop minus the break: 08:00 to 17:00 with a 30-minute break gives 510.
         /// </summary>
         public int workedTotal
         {
