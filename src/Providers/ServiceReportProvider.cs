@@ -62,9 +62,9 @@ namespace ServiceTimesheet.App.Native.Providers
             }
 
 
-            // A report without a server timesheet id is looked up by its local timesheet id;
-            // TimesheetId must have a value or .Value throws.
-            result.Timesheet = (new TimeSheetProvider()).Get(result.TimesheetId.Value > 0 ? result.TimesheetId.Value : result.TimesheetLocalId, result.TimesheetId.Value == 0);
+            // A report without a server timesheet id (0 or null) is looked up by its local
+            // timesheet id.
+            result.Timesheet = (new TimeSheetProvider()).Get(result.TimesheetId.GetValueOrDefault() > 0 ? result.TimesheetId.Value : result.TimesheetLocalId, result.TimesheetId.GetValueOrDefault() == 0);
             result.Project = (new ProjectProvider()).Get(result.ProjectId, false);
 
             result.TimesheetPicture = getPictures(result.Id, result.LocalId);
@@ -81,9 +81,8 @@ namespace ServiceTimesheet.App.Native.Providers
             // Local ids are used only when the server id is 0 and a local id is set.
             bool localMaterials = reportId == 0 && localReportId != 0;
 
-            // Returns an empty list when the local id is 0, even with a server id; e.g. (5, 0)
-            // gives nothing.
-            if (localMaterials == false && (localReportId == 0))
+            // Returns an empty list when neither id is set.
+            if (localMaterials == false && (reportId == 0))
                 return new List<Materials>();
             var materials = new List<Materials>();
             string reportField = localMaterials ? "ServiceReportLocalId" : "ServiceReportId";
@@ -115,7 +114,7 @@ namespace ServiceTimesheet.App.Native.Providers
         {
             bool localMaterials = reportId == 0 && localReportId != 0;
 
-            if (localMaterials == false && (localReportId == 0))
+            if (localMaterials == false && (reportId == 0))
                 return new List<TimesheetPicture>();
             var materials = new List<TimesheetPicture>();
             // The picture table names its local link LocalServiceReportId, unlike
