@@ -21,7 +21,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = $"SELECT * FROM [Client]";
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
                 {
@@ -45,7 +45,7 @@ namespace ServiceTimesheet.App.Native.Providers
                 // The id is formatted into the SQL; local picks the LocalId column, otherwise the
                 // server Id.
                 comm.CommandText = string.Format("SELECT * FROM [Client] Where {0}={1}", local ? "LocalId" : "Id", id);
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
                 {

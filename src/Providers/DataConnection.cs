@@ -85,13 +85,19 @@ namespace ServiceTimesheet.App.Native.Providers
         {
             openConnection();
             bool exists = false;
-            using (var comm = Connection.CreateCommand())
+            try
             {
-                comm.CommandText = model.ParseToSelectCommand();
-                var rdr = comm.ExecuteReader();
-                exists = rdr.HasRows;
+                using (var comm = Connection.CreateCommand())
+                {
+                    comm.CommandText = model.ParseToSelectCommand();
+                    using var rdr = comm.ExecuteReader();
+                    exists = rdr.HasRows;
+                }
             }
-            closeConnection();
+            finally
+            {
+                closeConnection();
+            }
 
 
             return exists;
@@ -141,7 +147,7 @@ namespace ServiceTimesheet.App.Native.Providers
 
 
                     Current.openConnection();
-                    var rdr = comm.ExecuteReader();
+                    using var rdr = comm.ExecuteReader();
                     // A row that fails to parse is skipped; any other failure returns one entry
                     // carrying the error message.
                     while (rdr.Read())
@@ -161,6 +167,7 @@ namespace ServiceTimesheet.App.Native.Providers
             {
 
                 Debug.WriteLine(ex.Message);
+                Current.closeConnection();
                 result.Add(new LogEntry() { Message = ex.Message });
             }
             return result;

@@ -17,25 +17,30 @@ namespace ServiceTimesheet.App.Native.Providers
         {
             List<Project> projects = new List<Project>();
             openConnection();
-            using (SqliteCommand command = Connection.CreateCommand())
+            try
             {
-                // дамп данных
-                command.CommandText = "SELECT * FROM [Project]";
-                SqliteDataReader reader = command.ExecuteReader();
-                // An empty table yields an empty list, never null.
-                if (reader.HasRows)
+                using (SqliteCommand command = Connection.CreateCommand())
                 {
-                    while (reader.Read())
+                    // дамп данных
+                    command.CommandText = "SELECT * FROM [Project]";
+                    using SqliteDataReader reader = command.ExecuteReader();
+                    // An empty table yields an empty list, never null.
+                    if (reader.HasRows)
                     {
-                        Project project = new Project().ParseFromReader(reader) as Project;
-                        projects.Add(project);
+                        while (reader.Read())
+                        {
+                            Project project = new Project().ParseFromReader(reader) as Project;
+                            projects.Add(project);
+                        }
                     }
                 }
             }
-
-            // The connection is closed before the child providers run, so each of them opens its
-            // own connection.
-            closeConnection();
+            finally
+            {
+                // The connection is closed before the child providers run, so each of them opens
+                // its own connection.
+                closeConnection();
+            }
             //get all client details
             ClientProvider clientProvider = new ClientProvider();
             foreach (var project in projects)
@@ -58,22 +63,27 @@ namespace ServiceTimesheet.App.Native.Providers
 
             openConnection();
 
-            using (SqliteCommand command = Connection.CreateCommand())
+            try
             {
-                // The id is an int, so formatting it straight into the SQL text cannot inject
-                // quotes or other text.
-                command.CommandText = string.Format("SELECT * FROM [Project] Where {0}={1}", local ? "LocalId" : "Id", id);
-                SqliteDataReader reader = command.ExecuteReader();
-                if (reader.HasRows)
+                using (SqliteCommand command = Connection.CreateCommand())
                 {
-                    if (reader.Read())
+                    // The id is an int, so formatting it straight into the SQL text cannot inject
+                    // quotes or other text.
+                    command.CommandText = string.Format("SELECT * FROM [Project] Where {0}={1}", local ? "LocalId" : "Id", id);
+                    using SqliteDataReader reader = command.ExecuteReader();
+                    if (reader.HasRows)
                     {
-                        project = new Project().ParseFromReader(reader) as Project;
+                        if (reader.Read())
+                        {
+                            project = new Project().ParseFromReader(reader) as Project;
+                        }
                     }
                 }
             }
-
-            closeConnection();
+            finally
+            {
+                closeConnection();
+            }
 
             project.Client = new ClientProvider().Get(project.ClientId);
             project.Ship = new ShipProvider().Get(project.ShipId);

@@ -20,7 +20,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = $"SELECT * FROM [ServiceReport]";
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
                 {
@@ -47,7 +47,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = string.Format("SELECT * FROM [ServiceReport] Where {0}={1}", local ? "LocalId" : "Id", id);
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
                 {
@@ -58,7 +58,10 @@ namespace ServiceTimesheet.App.Native.Providers
                     }
                 }
                 else
+                {
+                    closeConnection();
                     return null;
+                }
             }
 
 
@@ -90,7 +93,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = string.Format("SELECT * FROM [Materials] WHERE {1} = {0}", localMaterials ? localReportId : reportId, reportField);
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
                 {
@@ -123,7 +126,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = string.Format("SELECT * FROM [TimesheetPicture] Where {1}={0}", localMaterials ? localReportId : reportId, reportField);
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
                 {
@@ -148,7 +151,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = string.Format("SELECT * FROM [Materials] where {1}={0}", materialsLocalId, local ? "LocalId" : "Id");
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.Read())
                 {
@@ -169,7 +172,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = @"SELECT * FROM [ServiceReport] Where [ProjectId]=" + projectId;
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
                 {
@@ -288,7 +291,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = $"SELECT * FROM [Materials]";
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
 
                 while (rdr.Read())

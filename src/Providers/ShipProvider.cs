@@ -26,7 +26,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var qry = Connection.CreateCommand())
             {
                 qry.CommandText = "SELECT * FROM [SHIP] WHERE ID=" + shipId.Value;
-                SqliteDataReader dr = qry.ExecuteReader();
+                using SqliteDataReader dr = qry.ExecuteReader();
                 if (dr.Read())
                 {
                     result = new Ship().ParseFromReader(dr) as Ship;
@@ -41,7 +41,7 @@ namespace ServiceTimesheet.App.Native.Providers
                 {
                     result.Engines = new List<Engine>();
                     qry.CommandText = "SELECT * FROM [Engine] WHERE ShipId=" + shipId.Value;
-                    SqliteDataReader dr = qry.ExecuteReader();
+                    using SqliteDataReader dr = qry.ExecuteReader();
                     //Act on each entry
                     while (dr.Read())
                     {
@@ -82,7 +82,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var qry = Connection.CreateCommand())
             {
                 qry.CommandText = "SELECT * FROM [Engine] WHERE ShipId = " + shipId;
-                SqliteDataReader dr = qry.ExecuteReader();
+                using SqliteDataReader dr = qry.ExecuteReader();
                 //Act on each entry
                 while (dr.Read())
                 {

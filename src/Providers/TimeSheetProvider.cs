@@ -23,7 +23,7 @@ namespace ServiceTimesheet.App.Native.Providers
             {
                 //Get All timesheets 
                 qry.CommandText = "SELECT * FROM [Timesheet]";
-                SqliteDataReader dr = qry.ExecuteReader();
+                using SqliteDataReader dr = qry.ExecuteReader();
                 if (dr.HasRows)
                 {
                     //For each timsheet create the Timesheet object and add to the results list
@@ -51,7 +51,7 @@ namespace ServiceTimesheet.App.Native.Providers
             {
                 //Get all timesheet entries
                 qry.CommandText = "SELECT * FROM [TimesheetEntry]";
-                SqliteDataReader dr = qry.ExecuteReader();
+                using SqliteDataReader dr = qry.ExecuteReader();
                 if (dr.HasRows)
                 {
                     //For each entry create the TimesheetEntry object and add to the results list
@@ -76,7 +76,7 @@ namespace ServiceTimesheet.App.Native.Providers
             {
                 //Get all timesheet pictures
                 qry.CommandText = "SELECT * FROM [TimesheetPicture]";
-                SqliteDataReader dr = qry.ExecuteReader();
+                using SqliteDataReader dr = qry.ExecuteReader();
                 if (dr.HasRows)
                 {
                     //For each picture create the TimesheetPicture object and add to the results list
@@ -105,7 +105,7 @@ namespace ServiceTimesheet.App.Native.Providers
             {
                 //Get the picture
                 qry.CommandText = string.Format("SELECT * FROM [TimesheetPicture] Where {0}={1}", local ? "LocalId" : "Id", id);
-                SqliteDataReader dr = qry.ExecuteReader();
+                using SqliteDataReader dr = qry.ExecuteReader();
                 if (dr.HasRows)
                 {
                     //Create the TimesheetPicture object from the first row
@@ -131,7 +131,7 @@ namespace ServiceTimesheet.App.Native.Providers
             {
                 //Get all timesheets for the project
                 qry.CommandText = string.Format("SELECT * FROM [Timesheet] Where ProjectId={0}", projectId);
-                SqliteDataReader dr = qry.ExecuteReader();
+                using SqliteDataReader dr = qry.ExecuteReader();
                 if (dr.HasRows)
                 {
                     //For each timesheet create the Timesheet object and add to the results list
@@ -192,7 +192,7 @@ namespace ServiceTimesheet.App.Native.Providers
             {
                 //Get the entry
                 qry.CommandText = string.Format("SELECT * FROM [TimesheetEntry] Where {0}={1}", local ? "LocalId" : "Id", id);
-                SqliteDataReader dr = qry.ExecuteReader();
+                using SqliteDataReader dr = qry.ExecuteReader();
                 if (dr.HasRows)
                 {
                     if (dr.Read())
@@ -233,7 +233,7 @@ namespace ServiceTimesheet.App.Native.Providers
                 {
                     //Get the timesheet
                     qry.CommandText = string.Format("SELECT * FROM [Timesheet] Where {0}={1}", local ? "LocalId" : "Id", id);
-                    SqliteDataReader dr = qry.ExecuteReader();
+                    using SqliteDataReader dr = qry.ExecuteReader();
                     if (dr.HasRows)
                     {
                         //Create the Timesheet object from the first row
@@ -248,8 +248,7 @@ namespace ServiceTimesheet.App.Native.Providers
                     }
                     else
                     {
-                        // This early return skips closeConnection, so the connection is left open
-                        // when there is no matching row.
+                        closeConnection();
                         return null;
                     }
                 }
@@ -275,7 +274,7 @@ namespace ServiceTimesheet.App.Native.Providers
             {
                 //Get all timesheet entries
                 qry.CommandText = "SELECT * FROM [TimesheetEntry]";
-                SqliteDataReader dr = qry.ExecuteReader();
+                using SqliteDataReader dr = qry.ExecuteReader();
                 if (dr.HasRows)
                 {
                     //For each entry create the TimesheetEntry object and add to the results list
@@ -314,7 +313,7 @@ namespace ServiceTimesheet.App.Native.Providers
                 string tsId = local ? "LocalTimesheetId" : "TimesheetId";
                 //Get all entries for the timesheet
                 qry.CommandText =string.Format( "SELECT * FROM [TimesheetEntry] Where {1}={0}", (local ? localTimesheetId : timesheetId), tsId);
-                SqliteDataReader dr = qry.ExecuteReader();
+                using SqliteDataReader dr = qry.ExecuteReader();
                 if (dr.HasRows)
                 {
                     //For each entry create the TimesheetEntry object and add to the results list
@@ -377,7 +376,7 @@ namespace ServiceTimesheet.App.Native.Providers
                 }
                 catch (Exception ex)
                 {
-
+                    closeConnection();
                     throw ex;
                 }
             }
@@ -423,9 +422,9 @@ namespace ServiceTimesheet.App.Native.Providers
         public bool Create(TimesheetEntry model, LocalModelState state = LocalModelState.LocalyChanged)
         {
             model.CurrentState = state;
-            openConnection();
             if (model.LocalTimesheetId == 0)
                 throw new InvalidOperationException("model.LocalTimesheetId can not be null!");
+            openConnection();
 
             int result;
             using (var qry = Connection.CreateCommand())

@@ -31,17 +31,21 @@ namespace ServiceTimesheet.App.Native.Providers
             openConnection();
             //Create new user with default settings values
 
-            using (var qry = Connection.CreateCommand())
+            try
             {
-                qry.CommandText = user.ParseToInsertCommand();
-                int result = qry.ExecuteNonQuery();
-                Console.WriteLine("\tExecuted " + qry.CommandText);
-                // An early false return skips closeConnection and leaves the connection open.
-                if (result != 1)
-                    return false;
+                using (var qry = Connection.CreateCommand())
+                {
+                    qry.CommandText = user.ParseToInsertCommand();
+                    int result = qry.ExecuteNonQuery();
+                    Console.WriteLine("\tExecuted " + qry.CommandText);
+                    if (result != 1)
+                        return false;
+                }
             }
-
-            closeConnection();
+            finally
+            {
+                closeConnection();
+            }
             return true;
         }
 
@@ -50,15 +54,21 @@ namespace ServiceTimesheet.App.Native.Providers
             openConnection();
             //Update the existing user
 
-            using (var qry = Connection.CreateCommand())
+            try
             {
-                qry.CommandText = user.ParseToUpdateCommand();
-                int result = qry.ExecuteNonQuery();
-                Console.WriteLine("\tExecuted " + qry.CommandText);
-                if (result != 1)
-                    return false;
+                using (var qry = Connection.CreateCommand())
+                {
+                    qry.CommandText = user.ParseToUpdateCommand();
+                    int result = qry.ExecuteNonQuery();
+                    Console.WriteLine("\tExecuted " + qry.CommandText);
+                    if (result != 1)
+                        return false;
+                }
             }
-            closeConnection();
+            finally
+            {
+                closeConnection();
+            }
             return true;
         }
 
@@ -71,7 +81,7 @@ namespace ServiceTimesheet.App.Native.Providers
                 qry.CommandText = "SELECT * FROM [User] where UserName=@userName";
                 // A null name is sent as an empty string, so the query always has a bound value.
                 qry.Parameters.AddWithValue("@userName", UserName ?? string.Empty);
-                SqliteDataReader dr = qry.ExecuteReader();
+                using SqliteDataReader dr = qry.ExecuteReader();
                 if (dr.HasRows)
                 {
                     if (dr.Read())
@@ -94,7 +104,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var qry = Connection.CreateCommand())
             {
                 qry.CommandText = "SELECT * FROM [User] LIMIT 1";
-                SqliteDataReader dr = qry.ExecuteReader();
+                using SqliteDataReader dr = qry.ExecuteReader();
                 if (dr.HasRows)
                 {
                     if (dr.Read())
