@@ -119,8 +119,8 @@ namespace ServiceTimesheet.App.Native.Providers
             return result;
         }
         /// <summary>
-        /// Unlike Get, entries are looked up only by server id here, so a timesheet with Id 0 comes
-        /// back with an empty entry list.
+        /// As in Get, each timesheet's entries are matched by server id, or by local id when it has
+        /// no server id yet.
         /// </summary>
         public List<Timesheet> GetForProject(int projectId)
         {
@@ -140,7 +140,7 @@ namespace ServiceTimesheet.App.Native.Providers
                         var ts = new Timesheet().ParseFromReader(dr) as Timesheet;
                         if (ts != null)
                         {
-                            ts.Entries = getEntries(ts.Id);
+                            ts.Entries = getEntries(ts.Id, ts.LocalId);
                             result.Add(ts);
                         }
                     }
@@ -463,10 +463,12 @@ namespace ServiceTimesheet.App.Native.Providers
         /// <returns></returns>
         public bool Update(Timesheet timesheet, LocalModelState state = LocalModelState.LocalyChanged, bool excludeChildren=false)
         {
+            SqliteTransaction transaction = null;
             try
             {
                 timesheet.CurrentState = state;
                 openConnection();
+                transaction = Connection.BeginTransaction();
                 int result;
 
                 using (var command = Connection.CreateCommand())
@@ -489,7 +491,7 @@ namespace ServiceTimesheet.App.Native.Providers
                         {
                             //Create sqlite command from the model
                             command.CommandText = entry.ParseToUpdateCommand();
-                            result = command.ExecuteNonQuery();
+                            command.ExecuteNonQuery();
                         }
                     }
                 }
@@ -507,17 +509,20 @@ namespace ServiceTimesheet.App.Native.Providers
                         {
                             //Create sqlite command from the model
                             command.CommandText = pic.ParseToUpdateCommand();
-                            result = command.ExecuteNonQuery();
+                            command.ExecuteNonQuery();
                         }
                     }
                 }
 
+                transaction.Commit();
                 closeConnection();
 
                 return result == 1;
             }
             catch (Exception ex)
             {
+                transaction?.Rollback();
+                closeConnection();
                 System.Diagnostics.Debug.Write(ex.Message, "Timesheet provider Update(Timesheet timesheet, LocalModelState state = LocalModelState.LocalyChanged) 345");
                 return false;
             }
