@@ -234,9 +234,8 @@ namespace ServiceTimesheet.App.Native.Providers
             int addedCount = 0;
             foreach (var item in Props)
             {
-                // Compares a Type object with IList<object>, which is always false, so list
-                // properties are not skipped here; only read-only properties are.
-                if (item.PropertyType is IList<object>)
+                // List properties (the child collections) and read-only properties get no column.
+                if (typeof(System.Collections.IList).IsAssignableFrom(item.PropertyType))
                 {
                     continue;
                 }
