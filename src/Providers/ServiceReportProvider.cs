@@ -20,7 +20,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = $"SELECT * FROM [ServiceReport]";
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
                 {
@@ -47,7 +47,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = string.Format("SELECT * FROM [ServiceReport] Where {0}={1}", local ? "LocalId" : "Id", id);
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
                 {
@@ -58,13 +58,16 @@ namespace ServiceTimesheet.App.Native.Providers
                     }
                 }
                 else
+                {
+                    closeConnection();
                     return null;
+                }
             }
 
 
-            // A report without a server timesheet id is looked up by its local timesheet id;
-            // TimesheetId must have a value or .Value throws.
-            result.Timesheet = (new TimeSheetProvider()).Get(result.TimesheetId.Value > 0 ? result.TimesheetId.Value : result.TimesheetLocalId, result.TimesheetId.Value == 0);
+            // A report without a server timesheet id (0 or null) is looked up by its local
+            // timesheet id.
+            result.Timesheet = (new TimeSheetProvider()).Get(result.TimesheetId.GetValueOrDefault() > 0 ? result.TimesheetId.Value : result.TimesheetLocalId, result.TimesheetId.GetValueOrDefault() == 0);
             result.Project = (new ProjectProvider()).Get(result.ProjectId, false);
 
             result.TimesheetPicture = getPictures(result.Id, result.LocalId);
@@ -81,9 +84,8 @@ namespace ServiceTimesheet.App.Native.Providers
             // Local ids are used only when the server id is 0 and a local id is set.
             bool localMaterials = reportId == 0 && localReportId != 0;
 
-            // Returns an empty list when the local id is 0, even with a server id; e.g. (5, 0)
-            // gives nothing.
-            if (localMaterials == false && (localReportId == 0))
+            // Returns an empty list when neither id is set.
+            if (localMaterials == false && (reportId == 0))
                 return new List<Materials>();
             var materials = new List<Materials>();
             string reportField = localMaterials ? "ServiceReportLocalId" : "ServiceReportId";
@@ -91,7 +93,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = string.Format("SELECT * FROM [Materials] WHERE {1} = {0}", localMaterials ? localReportId : reportId, reportField);
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
                 {
@@ -115,7 +117,7 @@ namespace ServiceTimesheet.App.Native.Providers
         {
             bool localMaterials = reportId == 0 && localReportId != 0;
 
-            if (localMaterials == false && (localReportId == 0))
+            if (localMaterials == false && (reportId == 0))
                 return new List<TimesheetPicture>();
             var materials = new List<TimesheetPicture>();
             // The picture table names its local link LocalServiceReportId, unlike
@@ -124,7 +126,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = string.Format("SELECT * FROM [TimesheetPicture] Where {1}={0}", localMaterials ? localReportId : reportId, reportField);
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
                 {
@@ -149,7 +151,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = string.Format("SELECT * FROM [Materials] where {1}={0}", materialsLocalId, local ? "LocalId" : "Id");
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.Read())
                 {
@@ -170,7 +172,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = @"SELECT * FROM [ServiceReport] Where [ProjectId]=" + projectId;
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
                 {
@@ -289,7 +291,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = $"SELECT * FROM [Materials]";
-                var rdr = comm.ExecuteReader();
+                using var rdr = comm.ExecuteReader();
 
 
                 while (rdr.Read())
