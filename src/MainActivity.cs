@@ -42,7 +42,10 @@ namespace ServiceTimesheet.App.Native
             base.OnStart();
             active = true;
 
-            this.UpdateView();
+            // The project view is only for a signed-in user who is not locked; otherwise the
+            // sign-in or account screen is open over this one.
+            if (CurrentUser != null && !CurrentUser.Locked)
+                this.UpdateView();
         }
 
         protected override void OnStop()
@@ -98,7 +101,8 @@ namespace ServiceTimesheet.App.Native
                     // account screen opens.
                     var dummy = new DataConnection(true);
                     var accountAndDisconnect = new Intent(this, typeof(AccountAndDisconnectActivity));
-                    this.StartActivityForResult(accountAndDisconnect, -1);
+                    // Request code 3: Android delivers no result for a negative one.
+                    this.StartActivityForResult(accountAndDisconnect, 3);
                 }
                 else
                 {
@@ -193,12 +197,12 @@ namespace ServiceTimesheet.App.Native
         {
             System.Diagnostics.Debug.Write(requestCode + ", " + resultCode.ToString(), "OnActivityResult(int requestCode, Result resultCode, Intent data) " + DateTime.UtcNow.ToShortTimeString());
 
-            if (requestCode == -1)
+            if (requestCode == 3)
             {
-                // A result for request code -1 always relaunches the account screen under the same
+                // A result for request code 3 always relaunches the account screen under the same
                 // code, so a locked user cannot get back to the project view from it.
                 var accountAndDisconnect = new Intent(this, typeof(AccountAndDisconnectActivity));
-                this.StartActivityForResult(accountAndDisconnect, -1);
+                this.StartActivityForResult(accountAndDisconnect, 3);
             }
             else if (requestCode == 0)
             {
@@ -222,10 +226,11 @@ namespace ServiceTimesheet.App.Native
                     this.StartActivityForResult(selectProject, 0);
                 }
             }
-
-            // This runs for every request code, including -1 and 1, so the view is rebuilt after
-            // any child activity returns.
-            this.UpdateView();
+            else
+            {
+                // Any other child activity (1, 2, 99) returning rebuilds the view.
+                this.UpdateView();
+            }
         }
 
         private void SyncUpdateStart()

@@ -148,14 +148,12 @@ namespace ServiceTimesheet.App.Native
 		}
 
 		/// <summary>
-		/// An empty filter shows every project. Rows from the previous build are emptied before the
-		/// new rows are added to root.
+		/// An empty filter shows every project. Rows from the previous build are removed from root
+		/// before the new rows are added to it.
 		/// </summary>
 		private void BuildView(string FilterText = ""){
 			if (items != null) {
-				foreach(var w in items){
-					w.RemoveAllViews();
-				}
+				root.RemoveAllViews();
 			}
 			items = new List<LinearLayout> ();
 			var projects = this.projects;
@@ -163,9 +161,8 @@ namespace ServiceTimesheet.App.Native
 			if(!String.IsNullOrEmpty(FilterText)){
 				try{
 					// Matching is a case-insensitive substring test on "Name DisplayId", the
-					// client name, the ship Naam and VesselName. A null VesselName throws here,
-					// and the catch then shows the whole list.
-					projects = (from p in this.projects where (p.Name + " " + p.DisplayId).ToUpper().Contains(FilterText.ToUpper()) || (p.Client != null && !String.IsNullOrEmpty(p.Client.Name) && p.Client.Name.ToUpper().Contains(FilterText.ToUpper())) || (p.Ship != null && !String.IsNullOrEmpty(p.Ship.Naam) && p.Ship.Naam.ToUpper().Contains(FilterText.ToUpper()))  || p.VesselName.ToUpper().Contains(FilterText.ToUpper()) select p).ToList (); 
+					// client name, the ship Naam and VesselName; a missing one does not match.
+					projects = (from p in this.projects where (p.Name + " " + p.DisplayId).ToUpper().Contains(FilterText.ToUpper()) || (p.Client != null && !String.IsNullOrEmpty(p.Client.Name) && p.Client.Name.ToUpper().Contains(FilterText.ToUpper())) || (p.Ship != null && !String.IsNullOrEmpty(p.Ship.Naam) && p.Ship.Naam.ToUpper().Contains(FilterText.ToUpper()))  || (!String.IsNullOrEmpty(p.VesselName) && p.VesselName.ToUpper().Contains(FilterText.ToUpper())) select p).ToList (); 
 				}catch(Exception ex){
 					System.Diagnostics.Debug.Write(ex," BuildView(String FilterText)");
 					projects = this.projects;
@@ -226,7 +223,6 @@ namespace ServiceTimesheet.App.Native
 			this.SetResult(Result.Ok);	
 			Debug.WriteLine("ActiveProject: " + ProjectId);
 			this.Finish();
-			this.Dispose();
 		}
 	}
 }

@@ -118,6 +118,7 @@ namespace ServiceTimesheet.Tests
 
                 app.Do("type SelectionFilter GENERATOR");
                 Assert.Equal(1, Rows(app.Screen, "listitem_project_name_txt"));
+                Assert.Equal(1, ((Android.Views.ViewGroup)app.Phone.Find("project_list")).ChildCount);
                 Assert.Contains("\"2026002: Generator service\"", app.Screen);
 
                 app.Do("type SelectionFilter 2026003");
@@ -142,6 +143,7 @@ namespace ServiceTimesheet.Tests
             {
                 app.Do("back");
                 Assert.StartsWith("== MainActivity", app.Screen);
+                Assert.DoesNotContain("Last modified", app.Screen);
             }
             using (var app = new AppSession(signIn: true, project: 2))
             {
