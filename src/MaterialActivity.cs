@@ -148,9 +148,11 @@ namespace ServiceTimesheet.App.Native
 			// Get the material from the provider with the id contained in the intent
 			if (material == null)
 				material = provider.GetMaterials (MaterialsLocalId, true);
-			// If no material is found, show error message
+			// If no material is found, show error message and close the screen
 			if (material == null) {
 				Toast.MakeText (ApplicationContext, "Unable to find Material, make sure the ", ToastLength.Long).Show ();
+				Finish ();
+				return;
 			}
 			// And bind the materials to the layout
 			System.Diagnostics.Debug.Write (material.Id + "," + material.LocalId, "GetEntity");

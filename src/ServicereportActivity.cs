@@ -39,8 +39,6 @@ namespace ServiceTimesheet.App.Native
 		{
 			base.OnStart();
 			active = true;
-			// Each time the screen starts, unsaved-change tracking begins again from here.
-			changed = false;
 		}
 		protected override void OnStop ()
 		{
@@ -109,6 +107,8 @@ namespace ServiceTimesheet.App.Native
 			if (provider == null)
 				provider = new ServiceReportProvider ();
 			GetEntity ();
+			if (entity == null)
+				return;
 			// Runs after GetEntity so the adapter exists; the measuring code reads it directly.
 			setListViewHeight (ServiceReportChildren, 0);
 
@@ -161,16 +161,18 @@ namespace ServiceTimesheet.App.Native
 							Toast.MakeText (ApplicationContext, email, ToastLength.Long).Show();
 						}else{
 
-						// The timesheet is updated before the report, and both are marked
-						// LocalyChanged with Submit set.
+						// The timesheet is updated before the report, which is stored with
+						// Submit set (created when new); the screen closes only if that works.
 						entity.CCAdress = input.Text;
 						entity.Submit = true;
 								
 						new TimeSheetProvider().Update( entity.Timesheet, LocalModelState.LocalyChanged, false);
-						provider.Update( entity, LocalModelState.LocalyChanged);
-								
-						SetResult(Android.App.Result.Ok);  
-						Finish();
+						int id;
+						if (entity.LocalId == 0 ? provider.Create (entity, out id, LocalModelState.LocalyCreated) : provider.Update( entity, LocalModelState.LocalyChanged)) {
+							SetResult(Android.App.Result.Ok);  
+							Finish();
+						} else
+							Toast.MakeText (ApplicationContext, "Could not save ServiceReport please check the values and try again.", ToastLength.Long).Show ();
 						}
 					});
 					builder2.SetNegativeButton("Just Client", (i,b) => {
@@ -180,10 +182,12 @@ namespace ServiceTimesheet.App.Native
 						entity.Submit = true;
 
 						new TimeSheetProvider().Update( entity.Timesheet, LocalModelState.LocalyChanged, false);
-						provider.Update( entity, LocalModelState.LocalyChanged);
-
-						SetResult(Android.App.Result.Ok);
-						Finish();
+						int id;
+						if (entity.LocalId == 0 ? provider.Create (entity, out id, LocalModelState.LocalyCreated) : provider.Update( entity, LocalModelState.LocalyChanged)) {
+							SetResult(Android.App.Result.Ok);
+							Finish();
+						} else
+							Toast.MakeText (ApplicationContext, "Could not save ServiceReport please check the values and try again.", ToastLength.Long).Show ();
 						});
 					builder2.Create().Show();
 				});
@@ -197,7 +201,7 @@ namespace ServiceTimesheet.App.Native
 		public static string validateEmail(string email)
 		{
 			if (!String.IsNullOrEmpty(email)) {
-				string expression = @"^[a-z][a-z|0-9|]*([_][a-z|0-9]+)*([.][a-z|0-9]+([_][a-z|0-9]+)*)?@[a-z][a-z|0-9|]*\.([a-z][a-z|0-9]*(\.[a-z][a-z|0-9]*)?)$";
+				string expression = @"^[a-z0-9_+-]+([.][a-z0-9_+-]+)*@[a-z0-9-]+([.][a-z0-9-]+)+$";
 				string [] mails = email.Split (new char[]{ ',' });
 				foreach (string mail in mails) {
 					var isValid = System.Text.RegularExpressions.Regex.Match (mail.Trim () , expression, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
@@ -287,15 +291,15 @@ namespace ServiceTimesheet.App.Native
 
 
 		/// <summary>
-		/// When no local id is given, a new report for the active project replaces whatever the
-		/// provider returned.
+		/// When no local id is given, the report being edited is kept, or on the first call a new
+		/// report for the active project is made. A report that cannot be found closes the screen.
 		/// </summary>
 		private void GetEntity ()
 		{
 			// Retrieve servicereport entity from the local database
-			entity = provider.Get (ServiceReportLocalId, true);
+			entity = ServiceReportLocalId == 0 ? entity : provider.Get (ServiceReportLocalId, true);
 			project = new ProjectProvider ().Get (ProjectId, false);
-			if (ServiceReportLocalId == 0) {
+			if (ServiceReportLocalId == 0 && entity == null) {
 				entity = new ServiceReport {
 					ProjectId = ProjectId
 				};
@@ -303,6 +307,8 @@ namespace ServiceTimesheet.App.Native
 
 			if (entity == null) {
 				Toast.MakeText (this, "ServiceReport could not be found. please try again.", ToastLength.Long).Show ();
+				Finish ();
+				return;
 			}
 			
 			// And bind the servicereport to the layout
@@ -428,8 +434,8 @@ namespace ServiceTimesheet.App.Native
 		}
 
 		/// <summary>
-		/// Any result from a child screen reloads the report from the database, whatever the result
-		/// code.
+		/// Any result from a child screen reloads the report from the database (a new report is
+		/// kept), whatever the result code.
 		/// </summary>
 		protected override void OnActivityResult (int requestCode, Android.App.Result resultCode, Android.Content.Intent data)
 		{

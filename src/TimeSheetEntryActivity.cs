@@ -69,8 +69,8 @@ namespace ServiceTimesheet.App.Native
             FindViewById<ImageButton>(Resource.Id.buttonSave).Click += buttonSave_Click;
             
 
-            // Each change to the break field's text re-reads the kilometre field into Entry.
-            FindViewById<TextView>(Resource.Id.breakTime).AfterTextChanged += TimeSheetEntryActivity_AfterTextChanged;
+            // Each change to the break field's text refreshes the worked and overtime labels.
+            FindViewById<TextView>(Resource.Id.breakTime).AfterTextChanged += BreakTime_AfterTextChanged;
 
             start = FindViewById<EditText>(Resource.Id.start);
             clearStart = FindViewById<ImageButton>(Resource.Id.clearStart);
@@ -111,8 +111,8 @@ namespace ServiceTimesheet.App.Native
 
         private void ClearBreak_Click(object sender, EventArgs e)
         {
-            breakTime.Text = "00:00";
             Entry.BreakDurationString = "00:00";
+            breakTime.Text = "00:00";
         }
 
         private void ClearTravelTime_Click(object sender, EventArgs e)
@@ -192,9 +192,9 @@ namespace ServiceTimesheet.App.Native
 		        Entry = new TimesheetEntry();
 		        Entry.TimesheetId = timesheetId;
 		        Entry.LocalTimesheetId = timesheetLocalId;
-		        // UtcNow keeps the time of day here. Picking a date later replaces it with a
+		        // Now keeps the local time of day here. Picking a date later replaces it with a
 		        // midnight value.
-		        Entry.Date = DateTime.UtcNow;
+		        Entry.Date = DateTime.Now;
             }
             else
             {
@@ -263,15 +263,15 @@ namespace ServiceTimesheet.App.Native
         {
             if (id == 0)
             {
-                // Entry.Start is set before the picker shows, so this default stays even if the
-                // picker is cancelled.
-                if (!Entry.Start.HasValue) Entry.Start = RoundUp(DateTime.UtcNow, TimeSpan.FromMinutes(30));
-                return new TimePickerDialog(this, StartTimePickerCallback, Entry.Start.Value.Hour, Entry.Start.Value.Minute, true);
+                // Without a start the picker shows the local time rounded up; Entry.Start is only
+                // set when a time is picked.
+                DateTime time = Entry.Start ?? RoundUp(DateTime.Now, TimeSpan.FromMinutes(30));
+                return new TimePickerDialog(this, StartTimePickerCallback, time.Hour, time.Minute, true);
             }
             else if (id == 1)
             {
-                if (!Entry.Stop.HasValue) Entry.Stop = RoundUp(DateTime.UtcNow, TimeSpan.FromMinutes(30));
-                return new TimePickerDialog(this, StopTimePickerCallback, Entry.Stop.Value.Hour, Entry.Stop.Value.Minute, true);
+                DateTime time = Entry.Stop ?? RoundUp(DateTime.Now, TimeSpan.FromMinutes(30));
+                return new TimePickerDialog(this, StopTimePickerCallback, time.Hour, time.Minute, true);
             }
             else if (id == 2)
             {

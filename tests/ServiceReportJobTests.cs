@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using Android.Graphics;
+using ServiceTimesheet.App.Native;
 using ServiceTimesheet.App.Native.Activities;
 using ServiceTimesheet.App.Native.Models;
 using ServiceTimesheet.App.Native.Providers;
@@ -32,6 +33,21 @@ namespace ServiceTimesheet.Tests
         static ServiceReport Report(int id)
         {
             return new ServiceReportProvider().Get().Single(r => r.Id == id);
+        }
+
+        /// <summary>
+        /// Changes the phone's database behind the screens' backs, as a background sync does.
+        /// </summary>
+        static void Sql(string text)
+        {
+            var store = new DataConnection();
+            store.openConnection();
+            using (var command = store.Connection.CreateCommand())
+            {
+                command.CommandText = text;
+                command.ExecuteNonQuery();
+            }
+            store.closeConnection();
         }
 
         [Fact]
@@ -86,8 +102,65 @@ namespace ServiceTimesheet.Tests
                 app.Do("dialog No");
                 Assert.StartsWith("== ServicereportActivity", app.Screen);
 
+                // Leaving the screen for a moment (another one over it) keeps the changes to confirm.
+                var report = Android.App.StandIn.Top;
+                report.StartActivity(new Android.Content.Intent(report, typeof(SyncActivity)));
+                app.Do("until SyncActivity", "back", "until ServicereportActivity", "tap btnCancelGlobal");
+                Assert.Contains("-- dialog: Are you sure you want to discard changes?", app.Screen);
+                app.Do("dialog No");
+
                 app.Do("tap btnCancelGlobal", "dialog Yes", "until MainActivity");
                 Assert.Equal("", Report(1).Comments2);
+            }
+        }
+
+        [Fact]
+        public void EachUnsyncedTimesheetGetsItsOwnReport()
+        {
+            using (var app = new AppSession(signIn: true, project: 1))
+            {
+                TimesheetJobTests.NewSheetWithEntry(app);
+                app.Do("tap TimesheetServiceReport", "until ServicereportActivity", "tap btnCancelGlobal", "until MainActivity");
+                TimesheetJobTests.NewSheetWithEntry(app, "07:00", "07:30", "00:00");
+                app.Do("tap TimesheetServiceReport", "until ServicereportActivity");
+
+                var second = new TimeSheetProvider().GetForProject(1).Max(t => t.LocalId);
+                Assert.Contains("serviceReportTimesheet TextView \"Timesheet: L" + second + " ", app.Screen);
+                Assert.Equal(2, new ServiceReportProvider().Get().Count(r => r.TimesheetId == 0));
+            }
+        }
+
+        [Fact]
+        public void AMaterialOrReportThatIsGoneIsToldAndItsScreenCloses()
+        {
+            using (var app = new AppSession(signIn: true, project: 1))
+            {
+                app.Do("tap expandableListView/4/listOptionActionButton", "until ServicereportActivity");
+                Sql("DELETE FROM [Materials]");
+                Assert.Contains("[toast] Unable to find Material", app.Do("tap serviceReportList/4/listOptionActionButton", "until ServicereportActivity"));
+                Assert.Contains("listOptionText TextView \"Materials (0)\"", app.Screen);
+
+                app.Do("tap btnCancelGlobal", "until MainActivity");
+                Sql("DELETE FROM [ServiceReport]");
+                Assert.Contains("[toast] ServiceReport could not be found", app.Do("tap expandableListView/4/listOptionActionButton", "until MainActivity"));
+                Assert.StartsWith("== MainActivity", app.Screen);
+            }
+        }
+
+        [Fact]
+        public void ANewReportKeepsItsEditsAcrossAChildScreenAndIsStoredWhenSubmitted()
+        {
+            using (var app = new AppSession(signIn: true, project: 1, user: "manager", password: "manager1"))
+            {
+                // No list opens a report that was never stored, so the main screen is made to.
+                var main = Android.App.StandIn.Top;
+                main.StartActivityForResult(new Android.Content.Intent(main, typeof(ServicereportActivity)).PutExtra("ProjectId", 1), 2);
+                app.Do("until ServicereportActivity", "type serviceReportComments2 Parts ordered",
+                    "tap serviceReportList/1/listOptionActionButton", "until MaterialActivity", "tap btnCancelGlobal", "until ServicereportActivity");
+                Assert.Contains("serviceReportComments2 EditText \"Parts ordered\"", app.Screen);
+
+                app.Do("tap btnSubmitGlobal", "dialog Yes", "dialog Just Client", "until MainActivity");
+                Assert.True(new ServiceReportProvider().Get().Single(r => r.Comments2 == "Parts ordered").Submit);
             }
         }
 

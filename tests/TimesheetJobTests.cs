@@ -110,6 +110,35 @@ namespace ServiceTimesheet.Tests
         }
 
         [Fact]
+        public void ANewEntryStartsOnTheLocalDayAndTimeAndACancelledPickerSetsNothing()
+        {
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            // A day away from UTC: Kiritimati is 14 hours ahead of it, Honolulu 10 behind.
+            Environment.SetEnvironmentVariable("TZ", DateTime.UtcNow.Hour >= 10 ? "Pacific/Kiritimati" : "Pacific/Honolulu");
+            TimeZoneInfo.ClearCachedData();
+            long half = TimeSpan.FromMinutes(30).Ticks;
+            Func<string> picker = () => "(time picker) " + new DateTime((DateTime.Now.Ticks + half - 1) / half * half).ToString("HH:mm");
+            try
+            {
+                using (var app = new AppSession(signIn: true, project: 1))
+                {
+                    app.Do("tap expandableListView/0/listOptionActionButton", "until TimesheetActivity", "tap TimesheetChildren/0/listOptionActionButton", "until TimeSheetEntryActivity");
+                    Assert.Contains("start_Date EditText \"" + DateTime.Now.ToString("dd/MM/yyyy") + "\"", app.Screen);
+
+                    var before = picker();
+                    app.Do("tap start");
+                    Assert.True(app.Screen.Contains(before) || app.Screen.Contains(picker()), app.Screen);
+                    Assert.Contains("[toast] Total worked hours cannot be 0", app.Do("back", "tap stop", "time 17:00", "tap buttonSave"));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public void SubmittingChecksTheCcAddressesAndMakesTheSheetReadOnly()
         {
             using (var app = new AppSession(signIn: true, project: 1))
@@ -194,6 +223,7 @@ namespace ServiceTimesheet.Tests
             foreach (Func<string, string> validate in new Func<string, string>[] { TimesheetActivity.validateEmail, ServicereportActivity.validateEmail })
             {
                 Assert.Equal("", validate("Jan.de_vries@Example.com, b@c.nl"));
+                Assert.Equal("", validate("jan-de.vries+cc@mail.example.co.uk, b@c-d.nl"));
                 Assert.Equal("Invalid email address: \"b@c\"", validate("a@b.com,b@c"));
                 Assert.Equal("Invalid email address: \"\"", validate("a@b.com,"));
             }

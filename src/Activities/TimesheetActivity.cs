@@ -120,10 +120,10 @@ namespace ServiceTimesheet.App.Native.Activities
 					// Check if we have a Service Report.
 					ServiceReportProvider serviceProvider = new ServiceReportProvider ();
 					List<ServiceReport> serviceList = serviceProvider.Get();
-					// A report belongs to this timesheet if either the server id or the local id
-					// matches. This way a timesheet that has not been synced yet still finds its
-					// report.
-					ServiceReport serviceReport = serviceList.FirstOrDefault (m => ((m.TimesheetId == this.timesheetId) || (m.TimesheetLocalId == this.timesheetLocalId)));
+					// A report belongs to this timesheet if either the server id (when it has one) or
+					// the local id matches. This way a timesheet that has not been synced yet still
+					// finds its report, and not that of another unsynced timesheet.
+					ServiceReport serviceReport = serviceList.FirstOrDefault (m => ((this.timesheetId != 0 && m.TimesheetId == this.timesheetId) || (m.TimesheetLocalId == this.timesheetLocalId)));
 					// If we don't create a dummy server report with nothing but minimal values
 					if (serviceReport == null) {
 						// Create a service Report
@@ -152,7 +152,7 @@ namespace ServiceTimesheet.App.Native.Activities
 						// and LocalId of the stored report rather than those of the in-memory
 						// object.
 						serviceList = serviceProvider.Get();
-						serviceReport = serviceList.FirstOrDefault (m => ((m.TimesheetId == this.timesheetId) || (m.TimesheetLocalId == this.timesheetLocalId)));
+						serviceReport = serviceList.FirstOrDefault (m => ((this.timesheetId != 0 && m.TimesheetId == this.timesheetId) || (m.TimesheetLocalId == this.timesheetLocalId)));
 						Timesheet.Status = "ServiceReport";
 					} else {
 						serviceReport.Comments = this.Timesheet.Description;
@@ -250,7 +250,7 @@ namespace ServiceTimesheet.App.Native.Activities
 		// Validate for one or more emails seperated by a comma
 		static public string validateEmail(string email) {
 			if (!string.IsNullOrEmpty(email)) {
-				string MatchEmailPattern =@"^[a-z][a-z|0-9|]*([_][a-z|0-9]+)*([.][a-z|0-9]+([_][a-z|0-9]+)*)?@[a-z][a-z|0-9|]*\.([a-z][a-z|0-9]*(\.[a-z][a-z|0-9]*)?)$";
+				string MatchEmailPattern =@"^[a-z0-9_+-]+([.][a-z0-9_+-]+)*@[a-z0-9-]+([.][a-z0-9-]+)+$";
 				string[] split = email.Split(',');
 				foreach(string s in split) {
 					var match = System.Text.RegularExpressions.Regex.Match (s.Trim(  ), MatchEmailPattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
