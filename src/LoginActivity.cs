@@ -90,8 +90,8 @@ namespace ServiceTimesheet.App.Native
                     var userprovider = new UserProvider(true);
 					// The returned user is stored unlocked before saving.
 					successResponse.Locked = false;
-                    // If storing the user fails, nothing further happens: the progress dialog
-                    // stays open and the button stays disabled.
+                    // If storing the user fails, the progress dialog closes and the button is
+                    // enabled again, as after a failed post.
                     if (userprovider.CreateOrUpdate (successResponse))
                     {
 						progress.SetMessage ("Synchronizing Projects... Please wait...");
@@ -110,10 +110,18 @@ namespace ServiceTimesheet.App.Native
 								// Resets the stored active project to 0 after each login.
 								edit.PutInt ("ActiveProject", 0);
 								edit.Apply ();
+								progress.Dismiss ();
 								SetResult (Result.Ok);
 								Finish ();
 							});
 						});
+                    }
+                    else
+                    {
+						progress.Dismiss ();
+						errorOutput.Text = "Could not store the user on this device, please try again.";
+						FindViewById<TextView>(Resource.Id.button_login).Text = "Login";
+						FindViewById<TextView>(Resource.Id.button_login).Enabled = true;
                     }
 				},
                 // if post failed

@@ -194,6 +194,8 @@ namespace ServiceTimesheet.App.Native.Activities
 				this.Image = this.FindViewById<ImageView>(Resource.Id.Image);
 
 				KeyValuePair<string, string> pictures = SavePictureToDisk(data.Data.ToString());
+				if (pictures.Key == null)
+					return;
 				this.model.FileLocalPath = pictures.Key;
 				this.model.FileLocalThumbnailPath = pictures.Value;
 				this.Image.SetImageBitmap(this.GetImage(Android.Net.Uri.Parse(this.model.FileLocalPath)));
@@ -214,7 +216,8 @@ namespace ServiceTimesheet.App.Native.Activities
 
 		/// <summary>
 		/// Scales the picked image to fit 640x640, makes a 150x150 thumbnail, writes both as PNG
-		/// into the app-private "imgDir" and returns (image path, thumbnail path).
+		/// into the app-private "imgDir" and returns (image path, thumbnail path), or (null, null)
+		/// when they cannot be written.
 		/// </summary>
 		public KeyValuePair<string, string> SavePictureToDisk(string filename)
 		{
@@ -244,9 +247,10 @@ namespace ServiceTimesheet.App.Native.Activities
 			}
 			catch (Exception ex)
 			{
-				// Write failures are only logged, so the returned paths may point to files that
-				// were never written.
+				// A write failure is logged and told, and no paths are returned.
 				Debug.WriteLine(ex);
+				Toast.MakeText(this.ApplicationContext, "Could not save the picture.", ToastLength.Long).Show();
+				return new KeyValuePair<string, string>();
 			}
 
 			return new KeyValuePair<string, string>(path.AbsolutePath, pathThub.AbsolutePath);
@@ -260,7 +264,9 @@ namespace ServiceTimesheet.App.Native.Activities
 		{
 			base.OnConfigurationChanged(config);
 			this.Image = this.FindViewById<ImageView>(Resource.Id.Image);
-			this.Image.SetImageURI(Android.Net.Uri.Parse(this.model.FileLocalThumbnailPath));
+			// A new picture has no thumbnail until a photo is chosen.
+			if (this.model.FileLocalThumbnailPath != null)
+				this.Image.SetImageURI(Android.Net.Uri.Parse(this.model.FileLocalThumbnailPath));
 		}
 
 		/// <summary>

@@ -33,8 +33,8 @@ namespace ServiceTimesheet.App.Native.Providers
                   desiredWidth += listItem.MeasuredHeight;
               }
               
-              // Adds one divider between each pair of rows, e.g. 3 rows get 2 dividers.
-              listView.LayoutParameters.Height = desiredWidth + (listView.DividerHeight * (listView.Count - 1));
+              // Adds one divider between each pair of rows, e.g. 3 rows get 2 dividers and no rows none.
+              listView.LayoutParameters.Height = desiredWidth + (listView.DividerHeight * System.Math.Max(listView.Count - 1, 0));
          }
     }
 }
