@@ -150,7 +150,8 @@ namespace Android.App
                     activity.OnStop();
                 }
                 activity.OnDestroy();
-                if (activity.caller != null)
+                // As on Android, a negative request code asks for no result.
+                if (activity.caller != null && activity.requestCode >= 0)
                     activity.caller.results.Add(Tuple.Create(activity.requestCode, activity.result, activity.resultData));
                 var top = Top;
                 if (top == null)
