@@ -65,7 +65,7 @@ namespace Android.App
 
         public Window Window { get; } = new Window();
 
-        public FragmentManager FragmentManager { get; } = new FragmentManager();
+        public FragmentManager FragmentManager { get { return new FragmentManager { Activity = this }; } }
 
         protected internal virtual void OnCreate(Bundle savedInstanceState) { }
         protected internal virtual void OnStart() { }
@@ -418,10 +418,15 @@ namespace Android.App
 
     public class FragmentManager : Java.Lang.Object
     {
+        internal Activity Activity;
     }
 
     public class DialogFragment : Java.Lang.Object
     {
+        public Activity Activity { get; private set; }
+
+        public Bundle Arguments { get; set; }
+
         public virtual Dialog OnCreateDialog(Bundle savedInstanceState)
         {
             return null;
@@ -429,6 +434,7 @@ namespace Android.App
 
         public void Show(FragmentManager manager, string tag)
         {
+            Activity = manager.Activity;
             OnCreateDialog(null)?.Show();
         }
     }

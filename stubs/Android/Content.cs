@@ -272,6 +272,17 @@ namespace Android.OS
 {
     public class Bundle : Java.Lang.Object
     {
+        readonly Dictionary<string, long> longs = new Dictionary<string, long>();
+
+        public void PutLong(string key, long value)
+        {
+            longs[key] = value;
+        }
+
+        public long GetLong(string key)
+        {
+            return longs.TryGetValue(key, out var value) ? value : 0;
+        }
     }
 
     /// <summary>
