@@ -224,5 +224,12 @@ namespace ServiceTimesheet.App.Native
 			Debug.WriteLine("ActiveProject: " + ProjectId);
 			this.Finish();
 		}
+
+		// The activity is released once Android has destroyed it, not while its life cycle still runs.
+		protected override void OnDestroy ()
+		{
+			base.OnDestroy ();
+			this.Dispose ();
+		}
 	}
 }
