@@ -337,6 +337,7 @@ namespace ServiceTimesheet.App.Native
 
 		private void BindEntity ()
 		{
+			bool changedBefore = changed;
 			// Get the project and vessel data for this servicereport
 			project = new ProjectProvider().Get(ProjectId, false);
 			if (project != null){
@@ -411,9 +412,9 @@ namespace ServiceTimesheet.App.Native
 			ServiceReportChildren.ExpandGroup (1);
 			setListViewHeight (ServiceReportChildren, 0);
 			setListViewHeight (ServiceReportChildren, 1);
-			// Assigning values above fires change events, so tracking is reset and input is
-			// enabled only at the end.
-			changed = false;
+			// Assigning values above fires change events, so tracking is reset (kept when the
+			// report is bound again after a child screen) and input is enabled only at the end.
+			changed = validate && changedBefore;
 			validate = true;
 		}
 

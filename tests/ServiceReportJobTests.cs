@@ -110,6 +110,11 @@ namespace ServiceTimesheet.Tests
                 Assert.Contains("-- dialog: Are you sure you want to discard changes?", app.Screen);
                 app.Do("dialog No");
 
+                // So does coming back from a material.
+                app.Do("tap serviceReportList/4/listOptionActionButton", "until MaterialActivity", "back", "until ServicereportActivity", "tap btnCancelGlobal");
+                Assert.Contains("-- dialog: Are you sure you want to discard changes?", app.Screen);
+                app.Do("dialog No");
+
                 app.Do("tap btnCancelGlobal", "dialog Yes", "until MainActivity");
                 Assert.Equal("", Report(1).Comments2);
             }
