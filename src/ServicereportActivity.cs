@@ -162,17 +162,12 @@ namespace ServiceTimesheet.App.Native
 						}else{
 
 						// The timesheet is updated before the report, which is stored with
-						// Submit set (created when new); the screen closes only if that works.
+						// Submit set as Save stores it; the screen closes only if that works.
 						entity.CCAdress = input.Text;
 						entity.Submit = true;
 								
 						new TimeSheetProvider().Update( entity.Timesheet, LocalModelState.LocalyChanged, false);
-						int id;
-						if (entity.LocalId == 0 ? provider.Create (entity, out id, LocalModelState.LocalyCreated) : provider.Update( entity, LocalModelState.LocalyChanged)) {
-							SetResult(Android.App.Result.Ok);  
-							Finish();
-						} else
-							Toast.MakeText (ApplicationContext, "Could not save ServiceReport please check the values and try again.", ToastLength.Long).Show ();
+						Save_Click (this, EventArgs.Empty);
 						}
 					});
 					builder2.SetNegativeButton("Just Client", (i,b) => {
@@ -182,12 +177,7 @@ namespace ServiceTimesheet.App.Native
 						entity.Submit = true;
 
 						new TimeSheetProvider().Update( entity.Timesheet, LocalModelState.LocalyChanged, false);
-						int id;
-						if (entity.LocalId == 0 ? provider.Create (entity, out id, LocalModelState.LocalyCreated) : provider.Update( entity, LocalModelState.LocalyChanged)) {
-							SetResult(Android.App.Result.Ok);
-							Finish();
-						} else
-							Toast.MakeText (ApplicationContext, "Could not save ServiceReport please check the values and try again.", ToastLength.Long).Show ();
+						Save_Click (this, EventArgs.Empty);
 						});
 					builder2.Create().Show();
 				});
