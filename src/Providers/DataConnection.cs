@@ -29,9 +29,9 @@ namespace ServiceTimesheet.App.Native.Providers
                 // tables; an existing file only gets missing tables added.
                 if (current == null)
                 {
-                    bool exits = File.Exists(dbpath);
-                    current = new DataConnection(!exits);
-                    if (exits) { current.UpdateDB(); }
+                    bool exists = File.Exists(dbpath);
+                    current = new DataConnection(!exists);
+                    if (exists) { current.UpdateDB(); }
                 }
                 return current;
             }
@@ -201,7 +201,7 @@ namespace ServiceTimesheet.App.Native.Providers
                 using (var comm = Connection.CreateCommand())
                 {
                     comm.CommandText = string.Format(@"SELECT * FROM [{0}]", Model.Name);
-                    var f = comm.ExecuteNonQuery();
+                    comm.ExecuteNonQuery();
                 }
                 closeConnection();
                 return true;
@@ -216,7 +216,7 @@ namespace ServiceTimesheet.App.Native.Providers
                 using (var comm = Connection.CreateCommand())
                 {
                     comm.CommandText = string.Format(@"DROP TABLE [{0}]", Model.Name);
-                    var f = comm.ExecuteNonQuery();
+                    comm.ExecuteNonQuery();
                 }
                 closeConnection();
                 return true;
@@ -264,7 +264,7 @@ namespace ServiceTimesheet.App.Native.Providers
             using (var comm = Connection.CreateCommand())
             {
                 comm.CommandText = sb.ToString();
-                var f = comm.ExecuteNonQuery();
+                comm.ExecuteNonQuery();
             }
             closeConnection();
         }

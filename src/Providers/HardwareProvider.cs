@@ -21,10 +21,7 @@ namespace ServiceTimesheet.App.Native.Providers
         {
             get
             {
-                string deviceId = null;
-                deviceId = Build.Serial;
-
-                return deviceId;
+                return Build.Serial;
             }
         }
 

@@ -21,7 +21,7 @@ namespace ServiceTimesheet.App.Native.Providers
             {
                 using (SqliteCommand command = Connection.CreateCommand())
                 {
-                    // дамп данных
+                    // Read every project row
                     command.CommandText = "SELECT * FROM [Project]";
                     using SqliteDataReader reader = command.ExecuteReader();
                     // An empty table yields an empty list, never null.

@@ -301,7 +301,7 @@ namespace ServiceTimesheet.App.Native.Providers
             if (id > 0)
             {
                 JsonService service = new JsonService();
-                service.Get<string>($"{SettingsProvider.Urls.TimeSheetPictureUrl}/{id}?requestType={"delete"}",
+                service.Get<string>($"{SettingsProvider.Urls.TimeSheetPictureUrl}/{id}?requestType=delete",
                     response => { },
                     error => { });
             }
@@ -316,8 +316,8 @@ namespace ServiceTimesheet.App.Native.Providers
             JsonService service = new JsonService();
 
             int localId = model.LocalId;
-            int? timesheetdId = model.LocalTimesheetId;
-            int? serviceReportId = model.LocalServiceReportId;
+            int? localTimesheetId = model.LocalTimesheetId;
+            int? localServiceReportId = model.LocalServiceReportId;
 
             service.Post<TimesheetPicture>(SettingsProvider.Urls.TimeSheetPictureUrl, JsonConvert.SerializeObject(model),
                 response =>
@@ -341,8 +341,8 @@ namespace ServiceTimesheet.App.Native.Providers
             if (model != null)
             {
                 model.LocalId = localId;
-                model.LocalTimesheetId = timesheetdId;
-                model.LocalServiceReportId = serviceReportId;
+                model.LocalTimesheetId = localTimesheetId;
+                model.LocalServiceReportId = localServiceReportId;
             }
 
             return model;

@@ -115,17 +115,17 @@ namespace ServiceTimesheet.App.Native.Providers
 
         List<TimesheetPicture> getPictures(int reportId, int localReportId = 0)
         {
-            bool localMaterials = reportId == 0 && localReportId != 0;
+            bool localPictures = reportId == 0 && localReportId != 0;
 
-            if (localMaterials == false && (reportId == 0))
+            if (localPictures == false && (reportId == 0))
                 return new List<TimesheetPicture>();
-            var materials = new List<TimesheetPicture>();
+            var pictures = new List<TimesheetPicture>();
             // The picture table names its local link LocalServiceReportId, unlike
             // ServiceReportLocalId in Materials.
-            string reportField = localMaterials ? "LocalServiceReportId" : "ServiceReportId";
+            string reportField = localPictures ? "LocalServiceReportId" : "ServiceReportId";
             using (var comm = Connection.CreateCommand())
             {
-                comm.CommandText = string.Format("SELECT * FROM [TimesheetPicture] Where {1}={0}", localMaterials ? localReportId : reportId, reportField);
+                comm.CommandText = string.Format("SELECT * FROM [TimesheetPicture] Where {1}={0}", localPictures ? localReportId : reportId, reportField);
                 using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
@@ -137,12 +137,12 @@ namespace ServiceTimesheet.App.Native.Providers
                             continue;
 
                         if (current.CurrentState != LocalModelState.LocalyDeleted)
-                            materials.Add(current);
+                            pictures.Add(current);
 
                     }
                 }
             }
-            return materials;
+            return pictures;
         }
 
         internal Materials GetMaterials(int materialsLocalId, bool local = true)

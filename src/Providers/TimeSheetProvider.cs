@@ -211,8 +211,7 @@ namespace ServiceTimesheet.App.Native.Providers
         public Timesheet Get(int id, int localId)
         {
             var ignoreId = localId != 0;
-            int num = ignoreId ? localId : id;
-            return Get(num, ignoreId);
+            return Get(ignoreId ? localId : id, ignoreId);
         }
         /// <summary>
         /// Get a timesheet based on the id, if local specifies that is a local timesheetId
@@ -381,12 +380,12 @@ namespace ServiceTimesheet.App.Native.Providers
                 }
             }
             //Get last inserted rowid (e.g. last LocalId)
-            using (var dr = Connection.CreateCommand())
+            using (var qry = Connection.CreateCommand())
             {
-                dr.CommandText = "select last_insert_rowid()";
+                qry.CommandText = "select last_insert_rowid()";
                 // last_insert_rowid returns a long in SQLite; it is cast to int to become the
                 // model's LocalId, which the child entries need before they are inserted.
-                long id = (long)dr.ExecuteScalar();
+                long id = (long)qry.ExecuteScalar();
                 model.LocalId = (int)id;
                 localId = model.LocalId;
             }
@@ -397,14 +396,13 @@ namespace ServiceTimesheet.App.Native.Providers
                 {
                     entry.LocalTimesheetId = model.LocalId;
                     entry.CurrentState = state;          
-                    var e = entry;                    
                     //Save each entry
-                    if (e != null)
+                    if (entry != null)
                     {
                         using (var qry = Connection.CreateCommand())
                         {
                             //Create sqlite command from the model
-                            qry.CommandText = e.ParseToInsertCommand();
+                            qry.CommandText = entry.ParseToInsertCommand();
                             entryResult = qry.ExecuteNonQuery();
                         }
                     }

@@ -5,8 +5,7 @@ namespace ServiceTimesheet.App.Native.Providers
     public class Utility
     {
         /// <summary>
-        /// Sets the list height so every row shows without scrolling inside the list. The running
-        /// total holds heights, despite its name.
+        /// Sets the list height so every row shows without scrolling inside the list.
         /// </summary>
         public static void setListViewHeightBasedOnChildren(ListView listView)
          {
@@ -16,7 +15,7 @@ namespace ServiceTimesheet.App.Native.Providers
               if (listAdapter == null)
                   return;
      
-              int desiredWidth = listView.PaddingTop + listView.PaddingBottom;
+              int totalHeight = listView.PaddingTop + listView.PaddingBottom;
               
               for (int i = 0; i < listView.Count; i++) 
               {
@@ -30,11 +29,11 @@ namespace ServiceTimesheet.App.Native.Providers
                   
                   // Measure(0,0) uses unspecified specs, so each row reports its natural height.
                   listItem.Measure(0,0);
-                  desiredWidth += listItem.MeasuredHeight;
+                  totalHeight += listItem.MeasuredHeight;
               }
               
               // Adds one divider between each pair of rows, e.g. 3 rows get 2 dividers and no rows none.
-              listView.LayoutParameters.Height = desiredWidth + (listView.DividerHeight * System.Math.Max(listView.Count - 1, 0));
+              listView.LayoutParameters.Height = totalHeight + (listView.DividerHeight * System.Math.Max(listView.Count - 1, 0));
          }
     }
 }
