@@ -16,7 +16,7 @@ namespace ServiceTimesheet.App.Native.Services
 				using (WebClient client = new WebClient()) {
 					Uri link = new Uri(Host);
 					client.Encoding = System.Text.Encoding.UTF8;
-					String response = client.DownloadString(link);
+					client.DownloadString(link);
 					return true;
 				}
 			}

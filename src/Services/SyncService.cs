@@ -132,17 +132,17 @@ namespace ServiceTimesheet.App.Native.Services
                 SettingsProvider.Urls.LoginUrl + "?DeviceId=" + SettingsProvider.ApplicationUser.DeviceId,
                 result =>
                 {
-                    var p = new UserProvider(false);
+                    var userProvider = new UserProvider(false);
 
                     if (result.Locked || result.User != SettingsProvider.ApplicationUser.UserName)
                     {
-                        foreach (var p2 in result.GetType().GetProperties())
+                        foreach (var property in result.GetType().GetProperties())
                         {
-                            Debug.Write( string.Format("{0}:[{1}]", p2.Name, p2.GetValue(result)), "Sync()");
+                            Debug.Write( string.Format("{0}:[{1}]", property.Name, property.GetValue(result)), "Sync()");
                         }
                         SettingsProvider.ApplicationUser.Locked = true;
                         Debug.Write("Locking user From Sync", "Sync()");
-                        p.update(SettingsProvider.ApplicationUser);
+                        userProvider.update(SettingsProvider.ApplicationUser);
                     }
                 }, 
                 error => Debug.Write("Remote Exception: " + error.Message, "SyncService - Sync(Action<SyncStats> onComplete = null) UserLockout"));
@@ -533,14 +533,14 @@ namespace ServiceTimesheet.App.Native.Services
                         }
                         else
                         {
-                            var syncedTimeSheetEntry = RestProvider.Post(pic);
-                            if (syncedTimeSheetEntry != null)
+                            var syncedPicture = RestProvider.Post(pic);
+                            if (syncedPicture != null)
                             {
-                                syncedTimeSheetEntry.LocalId = pic.LocalId;
-                                syncedTimeSheetEntry.LocalTimesheetId = pic.LocalTimesheetId;
-                                syncedTimeSheetEntry.FileLocalPath = pic.FileLocalPath;
-                                tsProvider.Update(syncedTimeSheetEntry, LocalModelState.Synced);
-                                synced.Add(syncedTimeSheetEntry);
+                                syncedPicture.LocalId = pic.LocalId;
+                                syncedPicture.LocalTimesheetId = pic.LocalTimesheetId;
+                                syncedPicture.FileLocalPath = pic.FileLocalPath;
+                                tsProvider.Update(syncedPicture, LocalModelState.Synced);
+                                synced.Add(syncedPicture);
                             }
                             else
                             {
@@ -624,16 +624,16 @@ namespace ServiceTimesheet.App.Native.Services
             return synced;
         }
 
-        private static List<Materials> PushLocallyChangedMaterials(ServiceReportProvider tsProvider)
+        private static List<Materials> PushLocallyChangedMaterials(ServiceReportProvider srProvider)
         {
-            List<Materials> localChanges = tsProvider.GetMaterials();
+            List<Materials> localChanges = srProvider.GetMaterials();
             List<Materials> synced = new List<Materials>();
 
             foreach (var mat in localChanges)
             {
                 if (mat.ServiceReportId == 0)
                 {
-                    var sr = tsProvider.Get(mat.ServiceReportLocalId, true);
+                    var sr = srProvider.Get(mat.ServiceReportLocalId, true);
                     if (sr == null)
                     {
                         continue;
@@ -644,13 +644,13 @@ namespace ServiceTimesheet.App.Native.Services
                 {
                     try
                     {
-                        var syncedTimeSheetEntry = RestProvider.Post(mat);
-                        if (syncedTimeSheetEntry != null)
+                        var syncedMaterial = RestProvider.Post(mat);
+                        if (syncedMaterial != null)
                         {
-                            syncedTimeSheetEntry.LocalId = mat.LocalId;
-                            syncedTimeSheetEntry.ServiceReportLocalId = mat.ServiceReportLocalId;
-                            tsProvider.Update(syncedTimeSheetEntry, LocalModelState.Synced);
-                            synced.Add(syncedTimeSheetEntry);
+                            syncedMaterial.LocalId = mat.LocalId;
+                            syncedMaterial.ServiceReportLocalId = mat.ServiceReportLocalId;
+                            srProvider.Update(syncedMaterial, LocalModelState.Synced);
+                            synced.Add(syncedMaterial);
                         }
                     }
                     catch (Exception e)
@@ -919,8 +919,8 @@ namespace ServiceTimesheet.App.Native.Services
                 var pendingIntent = PendingIntent.GetActivity(this, 0, intent, 0);
 
                 var builder = new Notification.Builder(Application.ApplicationContext).SetContentIntent(pendingIntent).SetSmallIcon(Resource.Drawable.temp3640).SetContentText(Message).SetContentTitle(Title);
-                var notification3 = builder.Build();
-                notificationManager.Notify(0, notification3);
+                var notification = builder.Build();
+                notificationManager.Notify(0, notification);
                 if (sendToast)
                 {
                     Handler handler = new Handler();
@@ -949,7 +949,7 @@ namespace ServiceTimesheet.App.Native.Services
                 this.service = service;
             }
 
-            public SyncService GetStockService()
+            public SyncService GetSyncService()
             {
                 return service;
             }
