@@ -81,8 +81,8 @@ namespace ServiceTimesheet.App.Native
 					Password = password.Text,
 					UserName = userName.Text
 			};
-			var webb = new JsonService ();
-            webb.Post<User>(SettingsProvider.Urls.LoginUrl, JsonConvert.SerializeObject(deviceInfo),
+			var jsonService = new JsonService ();
+            jsonService.Post<User>(SettingsProvider.Urls.LoginUrl, JsonConvert.SerializeObject(deviceInfo),
 				// if post went ok
 				(successResponse) =>
 				{

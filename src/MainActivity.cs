@@ -60,7 +60,7 @@ namespace ServiceTimesheet.App.Native
 
             // Reading DataConnection.Current first forces the connection to be created before
             // Forms.Init and any provider call below.
-            var dummy1 = DataConnection.Current;
+            _ = DataConnection.Current;
 
             Forms.Init(this, bundle);
 
@@ -99,7 +99,7 @@ namespace ServiceTimesheet.App.Native
                     // Opening a DataConnection with true here is the same call the wipe
                     // confirmation makes, so a locked account is cleared of local data before the
                     // account screen opens.
-                    var dummy = new DataConnection(true);
+                    new DataConnection(true);
                     var accountAndDisconnect = new Intent(this, typeof(AccountAndDisconnectActivity));
                     // Request code 3: Android delivers no result for a negative one.
                     this.StartActivityForResult(accountAndDisconnect, 3);
@@ -138,7 +138,7 @@ namespace ServiceTimesheet.App.Native
                 // Passing true to DataConnection wipes local data, including anything not yet
                 // synchronised, as the dialog warns; the stored project id is reset too so the
                 // next sign-in asks for a project.
-                var dummy = new DataConnection(true);
+                new DataConnection(true);
                 var loginActivity = new Intent(this, typeof(LoginActivity));
                 var editor = this.prefs.Edit();
 
@@ -176,7 +176,6 @@ namespace ServiceTimesheet.App.Native
 
         private void SettingsButton_Click(object sender, EventArgs e)
         {
-            var jsonService = new JsonService();
             this.progress.SetMessage("Synchronizing Projects... Please wait...");
             SyncService syncService = new SyncService();
             syncService.Sync(

@@ -86,14 +86,14 @@ namespace ServiceTimesheet.App.Native
 				// The instance is not kept; it is built only for what its constructor does.
 				new DataConnection(true); 
 
-				Intent ListIntent = new Intent (this, typeof(LoginActivity));
+				Intent loginActivity = new Intent (this, typeof(LoginActivity));
 
 				ISharedPreferencesEditor editor = prefs.Edit();
 				// Reset to 0 so no project is still marked active after logging back in.
 				editor.PutInt ("ActiveProject", 0);
 				editor.Apply ();
 
-				this.StartActivityForResult (ListIntent, 1);
+				this.StartActivityForResult (loginActivity, 1);
 			});
 
 			alert.SetNegativeButton ("No", (s, r) => {});
@@ -183,16 +183,15 @@ namespace ServiceTimesheet.App.Native
 					// The text reads "Vessel: V Client: C - Last modified: d". The client part is
 					// left out when Client is null, and "(Unknown)" replaces the date when
 					// ModifyDate is null.
-					var modifyDate = "";
-					modifyDate += "Vessel: " + entry.VesselName + " ";
-					modifyDate += entry.Client != null ? ("Client: " + entry.Client.Name + " - ") : "";
-					modifyDate += "Last modified: " + (entry.ModifyDate != null ? entry.ModifyDate.Value.ToShortDateString () : "(Unknown)");
-					item.FindViewById<TextView> (Resource.Id.listitem_project_modifydate_txt).Text = modifyDate;
+					var details = "";
+					details += "Vessel: " + entry.VesselName + " ";
+					details += entry.Client != null ? ("Client: " + entry.Client.Name + " - ") : "";
+					details += "Last modified: " + (entry.ModifyDate != null ? entry.ModifyDate.Value.ToShortDateString () : "(Unknown)");
+					item.FindViewById<TextView> (Resource.Id.listitem_project_modifydate_txt).Text = details;
 
-					Project ProjectItem = entry;
 					// Each row's handler captures that row's own project Id.
 					item.Click += (s, ev) => {
-						Item_Click (ProjectItem.Id);
+						Item_Click (entry.Id);
 					};
 
 					items.Add (item);

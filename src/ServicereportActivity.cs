@@ -318,11 +318,11 @@ namespace ServiceTimesheet.App.Native
 			entity.IndWarranty = Warrenty.Checked;
 			entity.WorkReady = Work_Ready.Checked;
 
-			int rhints;
+			int hours;
 			// RunningHours is changed only when the text parses as an int, so an empty field keeps
 			// the stored value.
-			if (int.TryParse (RunningHours.Text, out rhints))
-				entity.RunningHours = rhints;
+			if (int.TryParse (RunningHours.Text, out hours))
+				entity.RunningHours = hours;
 		}
 
 		private void BindEntity ()
@@ -453,36 +453,35 @@ namespace ServiceTimesheet.App.Native
 		private void setListViewHeight(ExpandableListView listView, int group) {
 
 
-			ServicereportChildrenAdapter listAdapter = adapter;
 			int totalHeight = 0;
 
 
 
-			int desiredWidth = View.MeasureSpec.MakeMeasureSpec(listView.Width, MeasureSpecMode.Exactly);
+			int spec = View.MeasureSpec.MakeMeasureSpec(listView.Width, MeasureSpecMode.Exactly);
 
-			for (int i = 0; i < listAdapter.GroupCount; i++) {
+			for (int i = 0; i < adapter.GroupCount; i++) {
 
-				View groupItem = listAdapter.GetGroupView(i, false, null , listView);
-				groupItem.Measure(desiredWidth, 0);
+				View groupItem = adapter.GetGroupView(i, false, null , listView);
+				groupItem.Measure(spec, 0);
 
 				totalHeight+=groupItem.MeasuredHeight;
 
 
-				for (int j = 0; j < listAdapter.GetChildrenCount(i); j++) {
-					View listItem = listAdapter.GetChildView(i,j, false  , null, listView);
-					listItem.Measure(desiredWidth, 0);
+				for (int j = 0; j < adapter.GetChildrenCount(i); j++) {
+					View listItem = adapter.GetChildView(i,j, false  , null, listView);
+					listItem.Measure(spec, 0);
 					totalHeight += (int) (listItem.MeasuredHeight * 1.1f);
 				}
 			}
 
 
-			int height = totalHeight + (listView.DividerHeight * (listAdapter.GroupCount - 1));
+			int height = totalHeight + (listView.DividerHeight * (adapter.GroupCount - 1));
 
 
 			// Before layout, when the width is still 0, measuring can come out near zero; a height
 			// under 10 falls back to 150 px.
 			if (height < 10) {
-				height = (int)(150);
+				height = 150;
 			}
 
 			listView.LayoutParameters.Height = height;

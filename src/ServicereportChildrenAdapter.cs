@@ -153,10 +153,10 @@ namespace ServiceTimesheet.App.Native
             {
                 // Entries are read without a null check. GetChildrenCount returns 0 when they are
                 // null, so this line is only reached for an index that exists.
-                TimesheetEntry t = this.report.Timesheet.Entries[childPosition];
+                TimesheetEntry entry = this.report.Timesheet.Entries[childPosition];
                 // Shows the date, then worked time, then overtime in brackets, e.g. "date - worked
                 // (overtime)".
-                view.FindViewById<TextView>(Resource.Id.listItemText).Text = t.Date.ToShortDateString() + " - " + t.WorkedDurationString + " (" + t.OvertimeDurationString + ")";
+                view.FindViewById<TextView>(Resource.Id.listItemText).Text = entry.Date.ToShortDateString() + " - " + entry.WorkedDurationString + " (" + entry.OvertimeDurationString + ")";
                 view.FindViewById<ImageButton>(Resource.Id.listOptionActionButton).Focusable = false;
                 // Entries are read-only here, so the action button is hidden and takes no space.
                 view.FindViewById<ImageButton>(Resource.Id.listOptionActionButton).Visibility = ViewStates.Gone;
@@ -192,13 +192,13 @@ namespace ServiceTimesheet.App.Native
             else
             {
 
-                TimesheetPicture t1 = this.report.TimesheetPicture[childPosition];
+                TimesheetPicture picture = this.report.TimesheetPicture[childPosition];
                 // The picture row needs a different layout, so it replaces the view inflated
                 // above.
                 view = layoutInflater.Inflate(Resource.Layout.TimeSheetPictureListItem, null);
                 // The thumbnail path is parsed as a URI string. A null path would fail here, so
                 // pictures need a thumbnail path set.
-                Android.Net.Uri imageUri = Android.Net.Uri.Parse(t1.FileLocalThumbnailPath);
+                Android.Net.Uri imageUri = Android.Net.Uri.Parse(picture.FileLocalThumbnailPath);
                 view.FindViewById<ImageView>(Resource.Id.ImageView01).SetImageURI(imageUri);
 
                 // A report counts as signed when SignedBy is set and is not the literal text

@@ -183,11 +183,11 @@ namespace ServiceTimesheet.App.Native
             // Missing extras read as 0. When both entry ids are 0, a new entry is built for the
             // given timesheet.
             int timesheetEntryId = Intent.GetIntExtra("TimesheetEntryId", 0);
-            int TimesheetEntryLocalId = Intent.GetIntExtra("TimesheetEntryLocalId", 0);
+            int timesheetEntryLocalId = Intent.GetIntExtra("TimesheetEntryLocalId", 0);
             int timesheetId = Intent.GetIntExtra("TimesheetId", 0);
 	        int timesheetLocalId = Intent.GetIntExtra("TimesheetLocalId", 0);
 
-            if (timesheetEntryId == 0 && TimesheetEntryLocalId == 0)
+            if (timesheetEntryId == 0 && timesheetEntryLocalId == 0)
             {
 		        Entry = new TimesheetEntry();
 		        Entry.TimesheetId = timesheetId;
@@ -200,7 +200,7 @@ namespace ServiceTimesheet.App.Native
             {
 		        // The server id is preferred. The second argument is true when the lookup has to
 		        // use the local id.
-		        Entry = provider.GetEntry(timesheetEntryId == 0 ? TimesheetEntryLocalId : timesheetEntryId, timesheetEntryId == 0);
+		        Entry = provider.GetEntry(timesheetEntryId == 0 ? timesheetEntryLocalId : timesheetEntryId, timesheetEntryId == 0);
             }
         }
 
@@ -220,14 +220,14 @@ namespace ServiceTimesheet.App.Native
             datePickerText.Focusable = false;            
             datePickerText.Click += (object a, EventArgs b) =>
             {
-                DateTime seleteDate = Entry.Date;
+                DateTime selectedDate = Entry.Date;
                 if (!String.IsNullOrEmpty(datePickerText.Text))
                 {
                     // Drops the time of day, so the picker starts on the entry's date only.
-                    seleteDate = new DateTime(Entry.Date.Year, Entry.Date.Month, Entry.Date.Day);
+                    selectedDate = new DateTime(Entry.Date.Year, Entry.Date.Month, Entry.Date.Day);
                 }
 
-                DatePickerFragment frag = new DatePickerFragment(this, seleteDate, this);
+                DatePickerFragment frag = new DatePickerFragment(this, selectedDate, this);
                 frag.Show(FragmentManager, "date");
             };
 
@@ -335,7 +335,7 @@ namespace ServiceTimesheet.App.Native
         private void BreakDurationPickerCallback(object sender, TimePickerDialog.TimeSetEventArgs e)
         {
             // Stored in minutes. For example, 1:15 gives 75.
-            Entry.BreakDuration = (int)e.HourOfDay * 60 + e.Minute;
+            Entry.BreakDuration = e.HourOfDay * 60 + e.Minute;
             FindViewById<TextView>(Resource.Id.breakTime).Text = Entry.BreakDurationString;
             FindViewById<TextView>(Resource.Id.textViewTotalWorked).Text = "Worked: " + Entry.WorkedDurationString;
             FindViewById<TextView>(Resource.Id.overtime).Text = "Overtime: " + Entry.OvertimeDurationString;
@@ -345,7 +345,7 @@ namespace ServiceTimesheet.App.Native
         private void TravelTimePickerCallback(object sender, TimePickerDialog.TimeSetEventArgs e)
         {
             // Stored in minutes, matching what the zero-hours check in buttonSave_Click adds.
-            Entry.WaitAndTravelDuration = (int)e.HourOfDay * 60 + e.Minute;
+            Entry.WaitAndTravelDuration = e.HourOfDay * 60 + e.Minute;
             FindViewById<TextView>(Resource.Id.WaitAndTravelTime).Text = Entry.WaitAndTravelDurationString;
         }
     }

@@ -44,10 +44,10 @@ namespace ServiceTimesheet.App.Native
             PictureEdit
         }
         private Android.Graphics.BitmapFactory.Options options;
-        public TimesheetChildrenAdapter(Android.Content.Context context, Timesheet timesheet, TimesheetActivity mainActivity)
+        public TimesheetChildrenAdapter(Android.Content.Context context, Timesheet timesheet, TimesheetActivity activity)
             : base()
         {
-            Activity = mainActivity;
+            Activity = activity;
             this._context = context;
             this.Timesheet = timesheet;
             options = new Android.Graphics.BitmapFactory.Options();
@@ -125,14 +125,14 @@ namespace ServiceTimesheet.App.Native
                 // adopts that instance, so edits not yet saved are stored too.
                 Activity.updateModelFromView();
                 this.Timesheet = Activity.Timesheet;
-                ServiceTimesheet.App.Native.Providers.TimeSheetProvider t = new ServiceTimesheet.App.Native.Providers.TimeSheetProvider();
-                if (!t.Exists(this.Timesheet))
+                ServiceTimesheet.App.Native.Providers.TimeSheetProvider provider = new ServiceTimesheet.App.Native.Providers.TimeSheetProvider();
+                if (!provider.Exists(this.Timesheet))
                 {
-                    int outint;
+                    int localId;
                     // Stored as locally changed so it is picked up by sync. The new row id comes
-                    // back through outint.
-                    t.Create(this.Timesheet, out outint, ServiceTimesheet.App.Native.Models.LocalModelState.LocalyChanged, true);
-                    this.Timesheet.LocalId = outint;
+                    // back through localId.
+                    provider.Create(this.Timesheet, out localId, ServiceTimesheet.App.Native.Models.LocalModelState.LocalyChanged, true);
+                    this.Timesheet.LocalId = localId;
                     // Passes the instance that now has its LocalId back to the activity, so both
                     // hold the same saved record.
                     Activity.UpdateTimeSheet(this.Timesheet);

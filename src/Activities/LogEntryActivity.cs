@@ -22,10 +22,10 @@ namespace ServiceTimesheet.App.Native.Activities
 
             SetContentView(Resource.Layout.LogEntries);
 
-            var ListView = FindViewById<ExpandableListView>(Resource.Id.expandableLogEntries);
+            var listView = FindViewById<ExpandableListView>(Resource.Id.expandableLogEntries);
             // The application context is passed, so the adapter inflates its rows with that
             // context rather than the activity's.
-            ListView.SetAdapter(new LogEntryAdapter(this.ApplicationContext));
+            listView.SetAdapter(new LogEntryAdapter(this.ApplicationContext));
         }
     }
 }

@@ -223,7 +223,7 @@ namespace ServiceTimesheet.App.Native.Activities
 		{
 			Bitmap image = GetImage(Android.Net.Uri.Parse(filename));
 			image = ResizeImage(image, 640, 640);
-			Bitmap thub = Bitmap.CreateScaledBitmap(image, 150, 150, false);
+			Bitmap thumbnailImage = Bitmap.CreateScaledBitmap(image, 150, 150, false);
 
 			ContextWrapper cw = new ContextWrapper(this.ApplicationContext);
 			Java.IO.File directory = cw.GetDir("imgDir", FileCreationMode.Private);
@@ -231,7 +231,7 @@ namespace ServiceTimesheet.App.Native.Activities
 			// Names combine the UTC file time with the local timesheet id; a missing id leaves an
 			// empty part, as in "133...-.png".
 			Java.IO.File path = new Java.IO.File(directory, DateTime.UtcNow.ToFileTime().ToString() + "-" + this.timesheetLocalId + ".png");
-			Java.IO.File pathThub = new Java.IO.File(directory, DateTime.UtcNow.ToFileTime().ToString() + "-" + this.timesheetLocalId + "_thumbnail.png");
+			Java.IO.File thumbnailPath = new Java.IO.File(directory, DateTime.UtcNow.ToFileTime().ToString() + "-" + this.timesheetLocalId + "_thumbnail.png");
 
 			Debug.WriteLine(path);
 			try
@@ -240,9 +240,9 @@ namespace ServiceTimesheet.App.Native.Activities
 				{
 					image.Compress(Bitmap.CompressFormat.Png, 100, fileStream);
 				}
-				using (var fileStream = new FileStream(pathThub.AbsolutePath, FileMode.Create))
+				using (var fileStream = new FileStream(thumbnailPath.AbsolutePath, FileMode.Create))
 				{
-					thub.Compress(Bitmap.CompressFormat.Png, 100, fileStream);
+					thumbnailImage.Compress(Bitmap.CompressFormat.Png, 100, fileStream);
 				}
 			}
 			catch (Exception ex)
@@ -253,7 +253,7 @@ namespace ServiceTimesheet.App.Native.Activities
 				return new KeyValuePair<string, string>();
 			}
 
-			return new KeyValuePair<string, string>(path.AbsolutePath, pathThub.AbsolutePath);
+			return new KeyValuePair<string, string>(path.AbsolutePath, thumbnailPath.AbsolutePath);
 		}
 
 		/// <summary>

@@ -378,24 +378,23 @@ namespace ServiceTimesheet.App.Native.Activities
 		 */
 		private void setListViewHeight ()
 		{
-			TimesheetChildrenAdapter la = adapter;
 			int totalHeight = 0;
 			// Items are measured at the list's current width so wrapped text gets its real height.
 			int spec = View.MeasureSpec.MakeMeasureSpec(TimesheetChildren.Width, MeasureSpecMode.Exactly);
-			for (int i = 0; i < la.GroupCount; i++) {
-				View groupItem = la.GetGroupView(i, false, null, TimesheetChildren);
+			for (int i = 0; i < adapter.GroupCount; i++) {
+				View groupItem = adapter.GetGroupView(i, false, null, TimesheetChildren);
 				groupItem.Measure(spec, 0);
 				totalHeight += groupItem.MeasuredHeight;
 
-				for (int j = 0; j < la.GetChildrenCount(i); j++) {
-					View listItem = la.GetChildView(i, j, false, null, TimesheetChildren);
+				for (int j = 0; j < adapter.GetChildrenCount(i); j++) {
+					View listItem = adapter.GetChildView(i, j, false, null, TimesheetChildren);
 					listItem.Measure(spec, 0);
 					// Child rows get 10% extra height. For example, a 40 px row counts as 44.
 					totalHeight += (int)(listItem.MeasuredHeight*1.1f);
 				}
 			}
 			// Dividers sit only between groups. For example, 3 groups add 2 divider heights.
-			int height = totalHeight + (TimesheetChildren.DividerHeight * (la.GroupCount - 1));
+			int height = totalHeight + (TimesheetChildren.DividerHeight * (adapter.GroupCount - 1));
 			// When the measured height is under 10 px, such as with no items or zero width before
 			// layout, a fixed 150 px is used so the list stays visible.
 			if (height < 10)
