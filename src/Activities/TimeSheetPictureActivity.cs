@@ -279,8 +279,8 @@ namespace ServiceTimesheet.App.Native.Activities
 			{
 				int width = image.Width;
 				int height = image.Height;
-				float ratioBitmap = (float)width / (float)height;
-				float ratioMax = (float)maxWidth / (float)maxHeight;
+				float ratioBitmap = (float)width / height;
+				float ratioMax = (float)maxWidth / maxHeight;
 
 				int finalWidth = maxWidth;
 				int finalHeight = maxHeight;
@@ -288,11 +288,11 @@ namespace ServiceTimesheet.App.Native.Activities
 				// width: in 640x640 a 1280x960 photo gives 640x480 and a 960x1280 one 480x640.
 				if (ratioMax > ratioBitmap)
 				{
-					finalWidth = (int)((float)maxHeight * ratioBitmap);
+					finalWidth = (int)(maxHeight * ratioBitmap);
 				}
 				else
 				{
-					finalHeight = (int)((float)maxWidth / ratioBitmap);
+					finalHeight = (int)(maxWidth / ratioBitmap);
 				}
 				image = Bitmap.CreateScaledBitmap(image, finalWidth, finalHeight, true);
 				return image;

@@ -103,7 +103,7 @@ namespace ServiceTimesheet.App.Native.Models
                             case TypeCode.UInt64:
                                 if (isNullable)
                                 {
-                                    var val = Convert.ToInt64(-1);
+                                    long val = -1;
                                     if (long.TryParse(result.GetValue(result.GetOrdinal(prop.Name)).ToString(), out val))
                                     {
                                         prop.SetValue(model, Convert.ChangeType(val, t));
@@ -120,7 +120,7 @@ namespace ServiceTimesheet.App.Native.Models
                             case TypeCode.Single:
                                 if (isNullable)
                                 {
-                                    var val = Convert.ToDouble(-1);
+                                    double val = -1;
                                     if (double.TryParse(result.GetValue(result.GetOrdinal(prop.Name)).ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                                     {
                                         prop.SetValue(model, Convert.ChangeType(val, t));

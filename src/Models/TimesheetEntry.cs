@@ -207,8 +207,8 @@ namespace ServiceTimesheet.App.Native.Models
         {
             get {
                 if (BreakDuration != null)
-                    return ((Convert.ToInt32(BreakDuration / 60).ToString()).ToString()).PadLeft(2, '0') +
-                        ":" + ((Convert.ToInt32(BreakDuration % 60).ToString()).ToString()).PadLeft(2, '0');
+                    return Convert.ToInt32(BreakDuration / 60).ToString().PadLeft(2, '0') +
+                        ":" + Convert.ToInt32(BreakDuration % 60).ToString().PadLeft(2, '0');
                 else return "00:00";
             }
 
