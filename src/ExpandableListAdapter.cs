@@ -96,8 +96,8 @@ namespace ServiceTimesheet.App.Native
                     var postfix = this.project.Timesheets[childPosition].CreateDate.ToString("dd/MM/yyyy") + String.Format(" ({0})", this.project.Timesheets[childPosition].Status);
                     // Timesheets not yet synced have Id 0, so they show "L" plus LocalId; synced
                     // ones show "#" plus the server Id. For example, LocalId 5 gives "L5".
-                    var serverid = (this.project.Timesheets[childPosition].Id == 0) ? "L" + this.project.Timesheets[childPosition].LocalId : "#" + this.project.Timesheets[childPosition].Id;
-                    view.FindViewById<TextView>(Resource.Id.listItemText).Text = serverid + " - " + postfix;
+                    var idText = (this.project.Timesheets[childPosition].Id == 0) ? "L" + this.project.Timesheets[childPosition].LocalId : "#" + this.project.Timesheets[childPosition].Id;
+                    view.FindViewById<TextView>(Resource.Id.listItemText).Text = idText + " - " + postfix;
                     ImageButton btn = view.FindViewById<ImageButton>(Resource.Id.listOptionActionButton);
                     btn.Focusable = false;
                     if (this.project.Timesheets[childPosition].IsSigned)

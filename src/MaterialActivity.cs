@@ -98,22 +98,22 @@ namespace ServiceTimesheet.App.Native
 			SetEntityFromView ();
 
 
-			bool succes = true;
+			bool success = true;
 			if (String.IsNullOrEmpty(material.Description)) {
 				Toast.MakeText (ApplicationContext, "Could not save material please review all input values and try again.", ToastLength.Long).Show ();
-				succes = false;
+				success = false;
 			}else if (material.LocalId != 0) {
 				if (!provider.Update (material, LocalModelState.LocalyChanged)) {
 					Toast.MakeText (ApplicationContext, "Could not save material please review all input values and try again.", ToastLength.Long).Show ();
-					succes = false;
+					success = false;
 				}
 			} else {
 				if (!provider.Create (material, LocalModelState.LocalyChanged)) {
 					Toast.MakeText (ApplicationContext, "Could not save material please review all input values and try again.", ToastLength.Long).Show ();
-					succes = false;
+					success = false;
 				}
 			}
-			if (succes) {
+			if (success) {
 				SetResult (Android.App.Result.Ok);  
 				Finish ();
 			}

@@ -140,25 +140,25 @@ namespace ServiceTimesheet.App.Native
 				builder.SetPositiveButton ("Yes", (s, r) => {
 						
 					// Ask for CC address
-					AlertDialog.Builder builder2 = new AlertDialog.Builder(this);
-					builder2.SetMessage("Send CC to:");
+					AlertDialog.Builder ccBuilder = new AlertDialog.Builder(this);
+					ccBuilder.SetMessage("Send CC to:");
 					EditText input = new EditText(ApplicationContext);
 					LinearLayout.LayoutParams _lparams = new LinearLayout.LayoutParams (LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.MatchParent);
 					_lparams.SetMargins (10, 10, 10, 10);
 					input.SetPadding(11, 11, 11, 11);
 					input.LayoutParameters = _lparams; 
 					input.SetTextColor(Color.Black);
-					builder2.SetView(input); 
+					ccBuilder.SetView(input); 
 					// The CC text goes through validateEmail; a non-empty result is an error
 					// message, which is shown and keeps both dialogs' outcome from saving.
-					builder2.SetPositiveButton("Include", (i, a) => {
+					ccBuilder.SetPositiveButton("Include", (i, a) => {
 						// Check email
-						string email = validateEmail(input.Text);
+						string result = validateEmail(input.Text);
 
 
 						// Get value
-						if (!String.IsNullOrEmpty(email)) {
-							Toast.MakeText (ApplicationContext, email, ToastLength.Long).Show();
+						if (!String.IsNullOrEmpty(result)) {
+							Toast.MakeText (ApplicationContext, result, ToastLength.Long).Show();
 						}else{
 
 						// The timesheet is updated before the report, which is stored with
@@ -170,7 +170,7 @@ namespace ServiceTimesheet.App.Native
 						Save_Click (this, EventArgs.Empty);
 						}
 					});
-					builder2.SetNegativeButton("Just Client", (i,b) => {
+					ccBuilder.SetNegativeButton("Just Client", (i,b) => {
 
 						// With no CC the address is cleared and the report is still submitted.
 						entity.CCAdress = "";
@@ -179,7 +179,7 @@ namespace ServiceTimesheet.App.Native
 						new TimeSheetProvider().Update( entity.Timesheet, LocalModelState.LocalyChanged, false);
 						Save_Click (this, EventArgs.Empty);
 						});
-					builder2.Create().Show();
+					ccBuilder.Create().Show();
 				});
 				builder.SetNegativeButton ("No", (s, r) => {});					
 				builder.Create ().Show ();
@@ -434,7 +434,7 @@ namespace ServiceTimesheet.App.Native
 			GetEntity ();
 		}
 
-		void TimesheetActivity_GroupClick (object sender, ExpandableListView.GroupClickEventArgs e)
+		void ServiceReportChildren_GroupClick (object sender, ExpandableListView.GroupClickEventArgs e)
 		{
 			if (ServiceReportChildren.IsGroupExpanded (e.GroupPosition))
 				ServiceReportChildren.CollapseGroup (e.GroupPosition);

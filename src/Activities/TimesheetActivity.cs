@@ -200,11 +200,11 @@ namespace ServiceTimesheet.App.Native.Activities
 				// Create view for cc text.
 				EditText emailForCC = new EditText(this.ApplicationContext);
 				emailForCC.SetTextColor(Color.Black);
-				LinearLayout.LayoutParams linearLayout = new LinearLayout.LayoutParams (
+				LinearLayout.LayoutParams layoutParams = new LinearLayout.LayoutParams (
 					LinearLayout.LayoutParams.FillParent, LinearLayout.LayoutParams.FillParent);
-				linearLayout.SetMargins(10,10,10,10);
+				layoutParams.SetMargins(10,10,10,10);
 				emailForCC.SetPadding(11,11,11,11);
-				emailForCC.LayoutParameters = linearLayout;
+				emailForCC.LayoutParameters = layoutParams;
 				ccbuilder.SetView(emailForCC);
 				// Positive action include cc
 				ccbuilder.SetPositiveButton("Include CC", delegate {

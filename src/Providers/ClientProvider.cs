@@ -20,7 +20,7 @@ namespace ServiceTimesheet.App.Native.Providers
             openConnection();
             using (var comm = Connection.CreateCommand())
             {
-                comm.CommandText = $"SELECT * FROM [Client]";
+                comm.CommandText = "SELECT * FROM [Client]";
                 using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)

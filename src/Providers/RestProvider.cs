@@ -403,7 +403,7 @@ namespace ServiceTimesheet.App.Native.Providers
                 wc.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
 
                 wc.Headers["device-id"] = HardwareProvider.Default.DeviceId;
-                byte[] response = wc.DownloadData($"{SettingsProvider.Urls.ClientUrl}");
+                byte[] response = wc.DownloadData(SettingsProvider.Urls.ClientUrl);
                 string result = Encoding.UTF8.GetString(response);
 
                 if (result.Contains("ErrorCode"))

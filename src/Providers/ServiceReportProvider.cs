@@ -19,7 +19,7 @@ namespace ServiceTimesheet.App.Native.Providers
             openConnection();
             using (var comm = Connection.CreateCommand())
             {
-                comm.CommandText = $"SELECT * FROM [ServiceReport]";
+                comm.CommandText = "SELECT * FROM [ServiceReport]";
                 using var rdr = comm.ExecuteReader();
 
                 if (rdr.HasRows)
@@ -290,7 +290,7 @@ namespace ServiceTimesheet.App.Native.Providers
             openConnection();
             using (var comm = Connection.CreateCommand())
             {
-                comm.CommandText = $"SELECT * FROM [Materials]";
+                comm.CommandText = "SELECT * FROM [Materials]";
                 using var rdr = comm.ExecuteReader();
 
 
